@@ -77,7 +77,7 @@ namespace Syrofen.Water.Darwin.Scheduler.Engine
 
             for (int i = 0; i < times; ++i)
             {
-                totalViolation += Math.Abs(m_violations[i]);
+                totalViolation += System.Math.Abs(m_violations[i]);
             } // for loop
 
             return (totalViolation / times);

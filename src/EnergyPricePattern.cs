@@ -215,10 +215,10 @@ namespace Syrofen.Water.Darwin.Scheduler.Engine
 
             if (CheckForOutOfOrderTimes())
             {
-                return PatternValidationFailureType.OutOfOrderTimes;
+                return PatternValidationFailureType.PatternPointsOutOfOrder;
             }
 
-            return PatternValidationFailureType.NONE;
+            return PatternValidationFailureType.NoError;
 
         }
 

@@ -113,7 +113,7 @@ namespace Syrofen.Water.Darwin.Scheduler.Engine
 				{
 					switch (this.ScheduleType)
 					{
-						case SchedulerPumpDecisionScheduleType.Full:
+						case SchedulerPumpDecisionScheduleType.FullSchedule:
 						case SchedulerPumpDecisionScheduleType.PartialSchedule:
 							return GetValueToApplyForTime(0, chromosome, decisionIndexMap);
 						case SchedulerPumpDecisionScheduleType.PartialScheduleIncludingStart:
@@ -171,7 +171,7 @@ namespace Syrofen.Water.Darwin.Scheduler.Engine
 			// endpoint.
 			switch (this.ScheduleType)
 			{
-				case SchedulerPumpDecisionScheduleType.Full:
+				case SchedulerPumpDecisionScheduleType.FullSchedule:
 				case SchedulerPumpDecisionScheduleType.PartialScheduleIncludingEnd:
 					// This must be an integer because Duration and ScheduleInterval are both in integer seconds.
 					return Duration / Schedule.ScheduleInterval;

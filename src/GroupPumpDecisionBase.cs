@@ -11,6 +11,25 @@ namespace Syrofen.Water.Darwin.Scheduler.Engine
 {
 	public abstract partial class GroupPumpDecisionBase : EveryTimeStepPumpDecisionBase
 	{
+		/// <summary>
+		/// Creates a pump group decision led by primaryPumpID; the other standard pumps, the pump
+		/// battery and its lag pumps become its secondary pumps.
+		/// </summary>
+		public GroupPumpDecisionBase(ScheduleDefinition schedule, int pumpStationID, int pumpDefinitionID, int primaryPumpID, HmIDCollection standardPumpIDs, bool hasPumpBattery, int pumpBatteryID, int lagPumpCount,
+			string decisionLabel, int startTime, int duration, IPressureEngineLinks pressureEngineLinks, GeneticAlgorithmBase geneticAlgorithm)
+			: base(schedule, primaryPumpID, decisionLabel, startTime, duration, pressureEngineLinks, geneticAlgorithm)
+		{
+			m_pumpStationID = pumpStationID;
+			m_pumpDefinitionID = pumpDefinitionID;
+			m_standardPumpIDs = standardPumpIDs;
+			m_hasPumpBattery = hasPumpBattery;
+			m_pumpBatteryID = pumpBatteryID;
+			m_lagPumpCount = lagPumpCount;
+
+			InitializeSecondaryPumpIDs();
+			InitializePumpStartsStatistics();
+		}
+
         /// <summary>
         /// Group record layout: station ID, definition ID, count, label, then per step the time,
         /// on/off as a double, and the pump setting as an int.
@@ -20,7 +39,7 @@ namespace Syrofen.Water.Darwin.Scheduler.Engine
 			if (this.GetType() == type)
 			{
 				int numberOfDecisions = GetNumberOfDecisions();
-				if ((this.ScheduleType == SchedulerPumpDecisionScheduleType.Full) || 
+				if ((this.ScheduleType == SchedulerPumpDecisionScheduleType.FullSchedule) || 
 					(this.ScheduleType == SchedulerPumpDecisionScheduleType.PartialScheduleIncludingEnd))
 				{
 					numberOfDecisions += 1;

@@ -37,10 +37,10 @@ namespace Syrofen.Water.Darwin.Scheduler.Engine
             // Run time cannot go past the end of the schedule, measured from this decision's
             // start. Each start is limited to one day and given a floor of one hour, and the step
             // between gene values is at least one hour even when the schedule interval is shorter.
-            double maxDuration = Math.Min(Duration, Schedule.ScheduleDuration - StartTime);
-            double maxDurationPerStart = Math.Min(maxDuration, SchedulerConstants.SecondsPerDay);
-            double minDurationPerStart = Math.Min(maxDuration, SchedulerConstants.SecondsPerHour);
-            double minInterval = Math.Max(Convert.ToDouble(Schedule.ScheduleInterval), SchedulerConstants.SecondsPerHour);
+            double maxDuration = System.Math.Min(Duration, Schedule.ScheduleDuration - StartTime);
+            double maxDurationPerStart = System.Math.Min(maxDuration, SchedulerConstants.SecondsPerDay);
+            double minDurationPerStart = System.Math.Min(maxDuration, SchedulerConstants.SecondsPerHour);
+            double minInterval = System.Math.Max(Convert.ToDouble(Schedule.ScheduleInterval), SchedulerConstants.SecondsPerHour);
 
             // When the remaining time is an hour or less, the maximum and minimum are equal, which
             // would leave a range with a single value. Dropping the floor to zero keeps "never
@@ -239,7 +239,7 @@ namespace Syrofen.Water.Darwin.Scheduler.Engine
             // interval; it only sets the extra gap between starts. With 7200 s over 3 starts and a
             // 900 s interval, 2400 s becomes 2 intervals plus 600 s left over, which rounds up to
             // 2700 s.
-            int durationPerStartFromProportion = Math.DivRem(durationInSecondsPerDay / startsPerDay, Schedule.ScheduleInterval, out remainder) * Schedule.ScheduleInterval;
+            int durationPerStartFromProportion = System.Math.DivRem(durationInSecondsPerDay / startsPerDay, Schedule.ScheduleInterval, out remainder) * Schedule.ScheduleInterval;
 
             if (remainder >= Schedule.ScheduleInterval / 2)
             {
@@ -255,7 +255,7 @@ namespace Syrofen.Water.Darwin.Scheduler.Engine
                 // gives later starts more of the run time, a negative one gives earlier starts
                 // more, and zero splits it evenly. With 3 starts and exponent 1 the weights are 1,
                 // 2, 3, so the shares are 1/6, 2/6, 3/6.
-                startPowers[i] = Math.Pow((i + 1), splitExponent);
+                startPowers[i] = System.Math.Pow((i + 1), splitExponent);
                 startFraction += startPowers[i];
             }
 
@@ -284,7 +284,7 @@ namespace Syrofen.Water.Darwin.Scheduler.Engine
                 // Each start's length is rounded to the nearest schedule interval, so the pump
                 // never switches state between steps. A share smaller than half an interval rounds
                 // to zero, and that start never turns the pump on.
-                duration[i] = (Math.DivRem(durationFree[i], Schedule.ScheduleInterval, out extraTime)) * Schedule.ScheduleInterval;
+                duration[i] = (System.Math.DivRem(durationFree[i], Schedule.ScheduleInterval, out extraTime)) * Schedule.ScheduleInterval;
 
                 if (extraTime >= Schedule.ScheduleInterval / 2)
                 {
@@ -332,7 +332,7 @@ namespace Syrofen.Water.Darwin.Scheduler.Engine
             if (hydraulicTime >= 0 && hydraulicTime <= Schedule.ScheduleDuration)
             {
                 int remainder = 0;
-                Math.DivRem(hydraulicTime, Schedule.ScheduleInterval, out remainder);
+                System.Math.DivRem(hydraulicTime, Schedule.ScheduleInterval, out remainder);
 
                 if (remainder != 0)
                 {
@@ -343,11 +343,11 @@ namespace Syrofen.Water.Darwin.Scheduler.Engine
                 {
                     switch (ScheduleType)
                     {
-                        case SchedulerPumpDecisionScheduleType.RepeatingOnOff:
-                        case SchedulerPumpDecisionScheduleType.RepeatingOffOn:
+                        case SchedulerPumpDecisionScheduleType.FullSchedule:
+                        case SchedulerPumpDecisionScheduleType.PartialSchedule:
                             return GetValueToApplyForTime(0, startsPerDayDecisionValue, durationDecisionValue, startTimeDecisionValue, separationFactorDecisionValue, splitExponentDecisionValue);
-                        case SchedulerPumpDecisionScheduleType.OnOff:
-                        case SchedulerPumpDecisionScheduleType.OffOn:
+                        case SchedulerPumpDecisionScheduleType.PartialScheduleIncludingStart:
+                        case SchedulerPumpDecisionScheduleType.PartialScheduleIncludingEnd:
                             return 0.0;    // Last Time step.
                     }
 

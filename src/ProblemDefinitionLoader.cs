@@ -17,6 +17,8 @@ namespace Syrofen.Water.Darwin.Scheduler.Engine
 	using Syrofen.Calculations.GeneticAlgorithm;
 	using Syrofen.Calculations.Pressure;
 	using Syrofen.Calculations.Pressure.NumericalEngine;
+	using Syrofen.Calculations.Pressure.Domain;
+	using Syrofen.LicensingFacade;
 	using Syrofen.Support.Units;
 
 	using UnitIndex = Syrofen.Support.Units.UnitConversionManager.UnitIndex;
@@ -70,6 +72,67 @@ public partial class ProblemDefinitionLoader
         LoadGeneticAlgorithmOptions(schedulerProblemDefinitionBase.GeneticAlgorithm, true);
 
         ProcessValidationUserNotifications();
+    }
+
+    /// <summary>
+    /// Loads the scheduler run into a new problem definition: its genetic algorithm and options,
+    /// constraints, pump and pump station decisions, and objective elements. Every validation error
+    /// found is thrown at the end in one EngineFatalErrorException.
+    /// </summary>
+    public SchedulerProblemDefinitionBase Load(int schedulerRunId, INumericalEngineInput numericalEngineInput,
+                                               IEngineUseNotificationCallBack engineUseNotificationCallBack,
+                                               WaterNumericalEngine waterNumericalEngine, License schedulerLicense,
+                                               IOptimizationFeedBack optimizationFeedBack,
+                                               IMessyOptimizationFeedBack messyOptimizationFeedBack,
+                                               IFitnessEvaluationFeedBack fitnessEvaluationFeedBack,
+                                               ISchedulerRunFeedBack schedulerRunFeedBack,
+                                               ISchedulerUIResponsiveness schedulerUIResponsiveness,
+                                               IUserWarningCallback userWarningCallback,
+                                               IScenario scenario,
+                                               string resultsFileName,
+                                               Dictionary<int, Dictionary<int, PumpSpeedStatusPair>> representativeScenarioPumpResults)
+    {
+        m_schedulerRunId = schedulerRunId;
+        m_numericalEngineInput = numericalEngineInput;
+
+        m_schedulerStudyId = (int)numericalEngineInput.GetSupportElementValue("SchedulerRun", "SchedulerRun_ParentStudyID", schedulerRunId);
+
+        m_schedulerProblemDefinitionBase = GetProblemDefinition(optimizationFeedBack, messyOptimizationFeedBack, fitnessEvaluationFeedBack,
+                                                                schedulerRunFeedBack, schedulerUIResponsiveness, scenario,
+                                                                waterNumericalEngine, resultsFileName, representativeScenarioPumpResults);
+        if (ProblemDefinition == null)
+        {
+            ProcessValidationUserNotifications();
+        }
+
+        GeneticAlgorithmBase geneticAlgorithm = GetGeneticAlgorithm(ProblemDefinition);
+        if (geneticAlgorithm == null)
+        {
+            ProcessValidationUserNotifications();
+        }
+
+        LoadGeneticAlgorithmOptions(geneticAlgorithm, false);
+
+        // Constraints come first: a parameterized decision takes its pump's start limit from them.
+        LoadConstraints();
+        LoadPumpDecisions(false);
+        LoadPumpStationDecisions();
+
+        if (GetShouldReloadDecisions())
+        {
+            ProblemDefinition.ClearLoadedDecisions();
+            LoadPumpDecisions(true);
+            LoadPumpStationDecisions();
+        }
+
+        LoadObjectiveElements();
+
+        CheckProblemDimensionality(userWarningCallback);
+        CheckRepresentativeScenarioHasBeenCalculated(userWarningCallback, representativeScenarioPumpResults);
+
+        ProcessValidationUserNotifications();
+
+        return ProblemDefinition;
     }
 
     #endregion
@@ -181,39 +244,45 @@ public partial class ProblemDefinitionLoader
                                                               MessageKeys.SchedulerInvalidPumpStationDecisionPumpStationReference, (int)MessageKeys.SchedulerInvalidPumpStationDecisionPumpStationReference, 
                                                               MessageKeys.SchedulerUndefinedPumpStationDecisionPumpStationReference, (int)MessageKeys.SchedulerUndefinedPumpStationDecisionPumpStationReference);
 
-                HmIDCollection pumpStationPumpIDs = GetPumpIDsForPumpStation(pumpStationId);
-
-                for (int pumpIndex = 0; pumpIndex < pumpStationPumpIDs.Count; ++pumpIndex)
-                {
-                    int pumpId = pumpStationPumpIDs[pumpIndex];
-                            
-                    int domainElementTypeId = NumericalEngineInput.GetDomainElementTypeID(pumpId);
-
-                    string pumpTypeName = "StandardPump";
-                    string pumpDefinitionFieldName = "Physical_PumpDefinitionID";
-                    if (domainElementTypeId == VariableSpeedPumpBatteryElementTypeId)
-                    {
-                        pumpTypeName = "VariableSpeedPumpBattery";
-                        pumpDefinitionFieldName = "Physical_VspbDefinition";
-                    }
-
-                    int pumpDefinitionId = SafeGetInt32Value("Physical", pumpTypeName, pumpDefinitionFieldName, pumpId);
-
-                    if (!pumpStationMap.ContainsKey(pumpDefinitionId))
-                    {
-                        HmIDCollection pumpIDCollection = new HmIDCollection();
-                        pumpIDCollection.Add(pumpId); 
-                        pumpStationMap.Add(pumpDefinitionId, pumpIDCollection);
-                    }
-                    else
-                    {
-                        pumpStationMap[pumpDefinitionId].Add(pumpId);
-                    }
-                }
+                AddPumpIDsByPumpDefinition(pumpStationMap, GetPumpIDsForPumpStation(pumpStationId));
             }
         }
 
         return pumpStationMap;
+    }
+
+    /// <summary>
+    /// Adds each pump to the collection of its pump definition in pumpStationMap.
+    /// </summary>
+    private void AddPumpIDsByPumpDefinition(Dictionary<int, HmIDCollection> pumpStationMap, HmIDCollection pumpStationPumpIDs)
+    {
+        for (int pumpIndex = 0; pumpIndex < pumpStationPumpIDs.Count; ++pumpIndex)
+        {
+            int pumpId = pumpStationPumpIDs[pumpIndex];
+                    
+            int domainElementTypeId = NumericalEngineInput.GetDomainElementTypeID(pumpId);
+
+            string pumpTypeName = "StandardPump";
+            string pumpDefinitionFieldName = "Physical_PumpDefinitionID";
+            if (domainElementTypeId == VariableSpeedPumpBatteryElementTypeId)
+            {
+                pumpTypeName = "VariableSpeedPumpBattery";
+                pumpDefinitionFieldName = "Physical_VspbDefinition";
+            }
+
+            int pumpDefinitionId = SafeGetInt32Value("Physical", pumpTypeName, pumpDefinitionFieldName, pumpId);
+
+            if (!pumpStationMap.ContainsKey(pumpDefinitionId))
+            {
+                HmIDCollection pumpIDCollection = new HmIDCollection();
+                pumpIDCollection.Add(pumpId); 
+                pumpStationMap.Add(pumpDefinitionId, pumpIDCollection);
+            }
+            else
+            {
+                pumpStationMap[pumpDefinitionId].Add(pumpId);
+            }
+        }
     }
 
     private HmIDCollection GetPumpIDsForPumpStation(int pumpStationID)
@@ -251,12 +320,12 @@ public partial class ProblemDefinitionLoader
 
         switch (schedulerObjectiveType)
         {
-            case (int)SchedulerRunTypeEnum.Cost:
+            case (int)SchedulerRunType.MinimizeEnergyCost:
                 problemDefinition = new SchedulerMinimizeCostProblemDefinition(GetScheduleDefinitionFor(scenario), 
                                                                                pressureEngine, representativeScenarioPumpResults, optimizationFeedBack, messyOptimizationFeedBack, fitnessEvaluationFeedBack,
                                                                                schedulerRunFeedBack, schedulerUIResponsiveness, GetPenaltyFactors(), resultsFileName);
                 break;
-            case (int)SchedulerRunTypeEnum.Energy:
+            case (int)SchedulerRunType.MinimizeEnergyUse:
                 problemDefinition = new SchedulerMinimizeEnergyProblemDefinition(GetScheduleDefinitionFor(scenario), 
                                                                                 pressureEngine, representativeScenarioPumpResults, optimizationFeedBack, messyOptimizationFeedBack, fitnessEvaluationFeedBack,
                                                                                 schedulerRunFeedBack, schedulerUIResponsiveness, GetPenaltyFactors(), resultsFileName);
@@ -702,6 +771,73 @@ public partial class ProblemDefinitionLoader
         }
     }
 
+    void LoadPumpStationDecision(ICollectionFieldListManager runPumpStationDecisionsCollection, int pumpStationDecisionId, int index)
+    {
+        object timeFromStartValue = runPumpStationDecisionsCollection.Field("RunPumpStationDecisionsCollection_TimeFromStart").GetValue(index);
+        int timeFromStart = NumericalEngineInput.GetEngineTimeValueInSeconds(timeFromStartValue);
+
+        object durationValue = runPumpStationDecisionsCollection.Field("RunPumpStationDecisionsCollection_Duration").GetValue(index);
+        int duration = NumericalEngineInput.GetEngineTimeValueInSeconds(durationValue);
+
+        bool validTiming = ValidateTimeFromStartAndDurationForPumpDecision(pumpStationDecisionId, timeFromStart, duration);
+
+        object pumpStationReferenceValue = NumericalEngineInput.GetSupportElementValue("SchedulerPumpStationDecision", 
+                                                                                       "SchedulerPumpStationDecision_PumpStationID", pumpStationDecisionId);
+        int pumpStationId = ValidateReferencedElement(pumpStationReferenceValue,
+                                                      ModelingElementType.Physical, pumpStationDecisionId, 
+                                                      MessageKeys.SchedulerInvalidPumpStationDecisionPumpStationReference, (int)MessageKeys.SchedulerInvalidPumpStationDecisionPumpStationReference, 
+                                                      MessageKeys.SchedulerUndefinedPumpStationDecisionPumpStationReference, (int)MessageKeys.SchedulerUndefinedPumpStationDecisionPumpStationReference);
+        if (pumpStationId == 0)
+        {
+            return;
+        }
+
+        string pumpStationLabel = GetDomainElementLabel(pumpStationId, NumericalEngineInput.GetDomainElementTypeID(pumpStationId));
+
+        HmIDCollection pumpStationPumpIDs = GetPumpIDsForPumpStation(pumpStationId);
+        for (int pumpIndex = 0; pumpIndex < pumpStationPumpIDs.Count; ++pumpIndex)
+        {
+            int pumpId = pumpStationPumpIDs[pumpIndex];
+
+            if (!LoadedPumpDecisionElements.ContainsKey(pumpId))
+            {
+                LoadedPumpDecisionElements.Add(pumpId, 0);
+            }
+            else
+            {
+                ValidationError(m_schedulerStudyId, MessageKeys.SchedulerDuplicatePumpDecisionReference, (int)MessageKeys.SchedulerDuplicatePumpDecisionReference);
+            }
+
+            EnsurePumpIsNotConstantPower(pumpId, NumericalEngineInput.GetDomainElementTypeID(pumpId));
+        }
+
+        Dictionary<int, HmIDCollection> pumpDefinitionMap = new Dictionary<int, HmIDCollection>();
+        AddPumpIDsByPumpDefinition(pumpDefinitionMap, pumpStationPumpIDs);
+
+        int pumpDecisionType = (int)runPumpStationDecisionsCollection.Field("PumpDecisionType").GetValue(index);
+
+        if (pumpDecisionType != (int)SchedulerPumpDecisionTypeEnum.FixedSpeed && pumpDecisionType != (int)SchedulerPumpDecisionTypeEnum.VariableSpeed)
+        {
+            ValidationError(m_schedulerRunId, MessageKeys.SchedulerUndefinedPumpDecisionType, (int)MessageKeys.SchedulerUndefinedPumpDecisionType, "PumpDecisionType");
+        }
+        else if (validTiming)
+        {
+            foreach (KeyValuePair<int, HmIDCollection> pumpDefinitionGroup in pumpDefinitionMap)
+            {
+                if (pumpDecisionType == (int)SchedulerPumpDecisionTypeEnum.FixedSpeed)
+                {
+                    LoadFixedSpeedPumpStationDecision(pumpStationId, pumpDefinitionGroup.Key, pumpStationLabel, pumpDefinitionGroup.Value, 
+                                                      timeFromStart, duration);
+                }
+                else
+                {
+                    LoadVariableSpeedPumpStationDecision(pumpStationId, pumpDefinitionGroup.Key, pumpStationLabel, pumpDefinitionGroup.Value, 
+                                                         timeFromStart, duration, runPumpStationDecisionsCollection, index);
+                }
+            }
+        }
+    }
+
     void LoadFixedSpeedPumpStationDecision(int pumpStationID, int pumpDefinitionID, string pumpStationLabel,
                                            HmIDCollection pumpIDs, int startTime, int duration)
     {
@@ -736,10 +872,10 @@ public partial class ProblemDefinitionLoader
 
         for (int i = 0; i < pumpIDs.Count; ++i)
         {
-            variableSpeedPumpID = pumpIDs[i];
-
-            if (NumericalEngineInput.GetDomainElementTypeID(variableSpeedPumpID) == VariableSpeedPumpBatteryElementTypeId)
+            if (NumericalEngineInput.GetDomainElementTypeID(pumpIDs[i]) == VariableSpeedPumpBatteryElementTypeId)
             {
+                variableSpeedPumpID = pumpIDs[i];
+
                 if (isValidPumpStation)
                 {
                     ValidationError(pumpStationID, MessageKeys.SchedulerMultipleValidPSPumpDecisions, 
@@ -1761,7 +1897,7 @@ public partial class ProblemDefinitionLoader
 
         switch (validResult)
         {
-            case PatternValidationFailureType.BoundsNotSpecified:
+            case PatternValidationFailureType.NotEnoughPoints:
                 ValidationError(pricePatternID, MessageKeys.SchedulerPricingBoundsUnspecified, (int)MessageKeys.SchedulerPricingBoundsUnspecified);
                 break;
             case PatternValidationFailureType.DuplicateTimes:

@@ -322,7 +322,7 @@ namespace Syrofen.Water.Darwin.Scheduler.Engine
                 int isValid;
                 // The end time, start plus duration, must fall on a schedule interval. Example:
                 // interval 3600 accepts 7200 but rejects 5400.
-                Math.DivRem(totalTime, schedule.ScheduleInterval, out isValid);
+                System.Math.DivRem(totalTime, schedule.ScheduleInterval, out isValid);
 
                 if (isValid != 0)
                 {

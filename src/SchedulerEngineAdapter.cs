@@ -15,7 +15,7 @@ namespace Syrofen.Water.Darwin.Scheduler.Engine
 	/// LoadProblemDefinition, and Start, Stop, Resume, CanResume and ManualEvaluation throw
 	/// NullReferenceException until a problem is loaded.
 	/// </summary>
-	public class SchedulerEngineAdapter : IEngineUseNotificationCallBack , IDisposable
+	public class SchedulerEngineAdapter : IEngineUseNotificationCallBack , ISchedulerUIInteraction, IDisposable
 	{
 		#region Private Member Variable Definitions
 

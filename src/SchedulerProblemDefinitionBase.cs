@@ -1137,7 +1137,7 @@ namespace Syrofen.Water.Darwin.Scheduler.Engine
 				// The exponent and multiplier come from the shared internal settings. With zero
 				// pump starts and a positive exponent, the factor is 0 and no redundancy penalty
 				// is added.
-				maximumPumpStarts = Math.Pow(GetPumpStartsCount(),
+				maximumPumpStarts = System.Math.Pow(GetPumpStartsCount(),
 				                             SchedulerInternalSettings.Instance()
 				                             .RedundantPumpStartFitnessExponent);
 				
@@ -1770,6 +1770,162 @@ namespace Syrofen.Water.Darwin.Scheduler.Engine
 		}
 
 		/// <summary>
+		/// Sets the genes of every time step decision in the seed chromosome from the
+		/// representative scenario's pump results, time step by time step.
+		/// </summary>
+		/// <param name="chromosome">Candidate chromosome that represents a pre-populated
+		/// schedule file.</param>
+		private void SetConventionalPumpDecisionGeneValues(Chromosome chromosome)
+		{
+			for (int i = 0; i < Decisions.Count; i++)
+			{
+				EveryTimeStepPumpDecisionBase pumpDecision = Decisions[i] as EveryTimeStepPumpDecisionBase;
+
+				if (pumpDecision != null)
+				{
+					foreach (KeyValuePair<int, Dictionary<int, PumpSpeedStatusPair>> timeStepResults in RepresentativeScenarioPumpResults)
+					{
+						SetGeneValue(chromosome, pumpDecision, timeStepResults.Key, timeStepResults.Value);
+					}
+				}
+			}
+		}
+
+		/// <summary>
+		/// Sets the parameterized genes of a pump decision, and of each of its lag pumps found in
+		/// the results, to the operation the representative scenario shows for that pump.
+		/// </summary>
+		/// <param name="chromosome">The chromosome we're going to set values within.</param>
+		/// <param name="pumpDecision">The parameterized pump decision.</param>
+		private void SetGeneValue(Chromosome chromosome, ParameterizedFixedSpeedPumpDecision pumpDecision)
+		{
+			List<GeneBase> genes = pumpDecision.GetParameterizedGenes(pumpDecision.DecisionID, chromosome);
+
+			SetParameterizedGeneValues(genes, 0, pumpDecision.DecisionID);
+
+			for (int i = 0; i < pumpDecision.SecondaryPumpIDs.Count; i++)
+			{
+				SetParameterizedGeneValues(genes, (i + 1) * 5, pumpDecision.SecondaryPumpIDs[i]);
+			}
+		}
+
+		/// <summary>
+		/// Sets the five genes from firstGeneIndex on (starts, duration, start time, separation
+		/// factor, split exponent) to the pump's operation in the representative results. A pump
+		/// missing from the results keeps its genes.
+		/// </summary>
+		private unsafe void SetParameterizedGeneValues(List<GeneBase> genes, int firstGeneIndex, int pumpID)
+		{
+			int startsPerDay = 0;
+			int durationPerDay = 0;
+			int startTime = 0;
+			bool wasRunning = false;
+			int[] hydraulicTimes = GetRepresentativeHydraulicTimes();
+
+			for (int i = 0; i < hydraulicTimes.Length; i++)
+			{
+				PumpSpeedStatusPair pumpSpeedStatusPair;
+				if (!RepresentativeScenarioPumpResults[hydraulicTimes[i]].TryGetValue(pumpID, out pumpSpeedStatusPair))
+				{
+					return;
+				}
+
+				bool isRunning = IsRunning(pumpSpeedStatusPair);
+				if (isRunning && !wasRunning)
+				{
+					if (startsPerDay == 0)
+					{
+						startTime = hydraulicTimes[i];
+					}
+
+					startsPerDay++;
+				}
+
+				// A running step holds until the next result time, so the last one adds nothing.
+				if (isRunning && i + 1 < hydraulicTimes.Length)
+				{
+					durationPerDay += hydraulicTimes[i + 1] - hydraulicTimes[i];
+				}
+
+				wasRunning = isRunning;
+			}
+
+			int separationFactor;
+			double splitExponent;
+			GetPumpOperationMetricsAdvanced(pumpID, durationPerDay, startsPerDay, startTime, &separationFactor, &splitExponent);
+
+			genes[firstGeneIndex].SetClosestGeneValueForRealValue(startsPerDay);
+			genes[firstGeneIndex + 1].SetClosestGeneValueForRealValue(durationPerDay);
+			genes[firstGeneIndex + 2].SetClosestGeneValueForRealValue(startTime);
+			genes[firstGeneIndex + 3].SetClosestGeneValueForRealValue(separationFactor);
+			genes[firstGeneIndex + 4].SetClosestGeneValueForRealValue(splitExponent);
+		}
+
+		/// <summary>
+		/// Returns the share, from 0.0 to 1.0, of the representative time steps at which a
+		/// parameterized decision with these values gives the pump the on/off state that the
+		/// results show.
+		/// </summary>
+		/// <param name="pumpID">Pump or lag pump ID.</param>
+		/// <param name="durationPerDay">Pump operation seconds per day.</param>
+		/// <param name="startsPerDay">Pump starts per day.</param>
+		/// <param name="startTime">Start time of the pattern.</param>
+		/// <param name="separationFactor">Separation factor to try.</param>
+		/// <param name="splitExponent">Split exponent to try.</param>
+		/// <returns>The share of matched time steps.</returns>
+		private double GetMatchPercent(int pumpID, int durationPerDay, int startsPerDay, int startTime,
+			int separationFactor, double splitExponent)
+		{
+			ParameterizedFixedSpeedPumpDecision pumpDecision = null;
+			for (int i = 0; i < Decisions.Count && pumpDecision == null; i++)
+			{
+				pumpDecision = Decisions[i] as ParameterizedFixedSpeedPumpDecision;
+				if (pumpDecision != null && pumpDecision.DecisionID != pumpID && !pumpDecision.SecondaryPumpIDs.Contains(pumpID))
+				{
+					pumpDecision = null;
+				}
+			}
+
+			int[] hydraulicTimes = GetRepresentativeHydraulicTimes();
+			if (pumpDecision == null || hydraulicTimes.Length == 0)
+			{
+				return 0.0;
+			}
+
+			int matchCount = 0;
+			for (int i = 0; i < hydraulicTimes.Length; i++)
+			{
+				bool isOn = pumpDecision.GetPumpStatus(hydraulicTimes[i], startsPerDay, durationPerDay, startTime,
+					separationFactor, splitExponent) == 1.0;
+
+				if (isOn == IsRunning(RepresentativeScenarioPumpResults[hydraulicTimes[i]][pumpID]))
+				{
+					matchCount++;
+				}
+			}
+
+			return (double)matchCount / hydraulicTimes.Length;
+		}
+
+		/// <summary>
+		/// Returns the representative scenario's result times in ascending order.
+		/// </summary>
+		private int[] GetRepresentativeHydraulicTimes()
+		{
+			List<int> hydraulicTimes = new List<int>(RepresentativeScenarioPumpResults.Keys);
+			hydraulicTimes.Sort();
+			return hydraulicTimes.ToArray();
+		}
+
+		/// <summary>
+		/// A pump is running when its status is above 2.1 and its speed above 0.01.
+		/// </summary>
+		private static bool IsRunning(PumpSpeedStatusPair pumpSpeedStatusPair)
+		{
+			return (pumpSpeedStatusPair.Speed > 0.01) && (pumpSpeedStatusPair.Status > 2.1);
+		}
+
+		/// <summary>
 		/// Sets the gene value for a pump decision based on a dictionary of
 		/// results retrieved from an external scheduler file.
 		/// </summary>
@@ -1924,7 +2080,7 @@ namespace Syrofen.Water.Darwin.Scheduler.Engine
 			{
 				ScheduleDefinition localSchedule = Schedule;
 				int hydraulicTimeStepCount = localSchedule.ScheduleDuration / localSchedule.ScheduleInterval + 1;
-				return Math.Min(Convert.ToInt32(Math.Floor(hydraulicTimeStepCount * 0.5)),
+				return System.Math.Min(Convert.ToInt32(System.Math.Floor(hydraulicTimeStepCount * 0.5)),
 				                SchedulerInternalSettings.Instance().ParameterizedMaximumPumpStarts);
 			}
 			else

@@ -10,6 +10,25 @@ namespace Syrofen.Water.Darwin.Scheduler.Engine
 {
 	public abstract partial class SinglePumpDecisionBase : EveryTimeStepPumpDecisionBase
 	{
+		/// <summary>
+		/// Creates a single pump decision whose lag pumps become its secondary pumps.
+		/// </summary>
+		public SinglePumpDecisionBase(ScheduleDefinition schedule, int pumpID, int lagPumpCount, string pumpLabel, int startTime, int duration, IPressureEngineLinks pressureEngineLinks, GeneticAlgorithmBase geneticAlgorithm)
+			: base(schedule, pumpID, pumpLabel, startTime, duration, pressureEngineLinks, geneticAlgorithm)
+		{
+			InitializeSecondaryPumpIDs(lagPumpCount);
+			InitializePumpStartsStatistics();
+		}
+
+		/// <summary>
+		/// Creates a single pump decision without secondary pumps.
+		/// </summary>
+		public SinglePumpDecisionBase(ScheduleDefinition schedule, int pumpID, string pumpLabel, int startTime, int duration, IPressureEngineLinks pressureEngineLinks, GeneticAlgorithmBase geneticAlgorithm)
+			: base(schedule, pumpID, pumpLabel, startTime, duration, pressureEngineLinks, geneticAlgorithm)
+		{
+			InitializePumpStartsStatistics();
+		}
+
         /// <summary>
         /// Writes only when this instance is exactly the requested type. Record layout: ID, count,
         /// label, then for each step the time, on/off as a double, and the secondary setting as an
@@ -22,7 +41,7 @@ namespace Syrofen.Water.Darwin.Scheduler.Engine
 				int numberOfDecisions = GetNumberOfDecisions();
 				// Full and IncludingEnd have no gene at the end of the schedule, so one extra row
 				// is added for the endpoint, whose value comes from the wrap or zero rule.
-				if ((this.ScheduleType == SchedulerPumpDecisionScheduleType.Full) || 
+				if ((this.ScheduleType == SchedulerPumpDecisionScheduleType.FullSchedule) || 
 					(this.ScheduleType == SchedulerPumpDecisionScheduleType.PartialScheduleIncludingEnd))
 				{
 					numberOfDecisions += 1;

@@ -37,7 +37,7 @@ namespace Syrofen.Water.Darwin.Scheduler.Engine
 			m_maximumSpeed = (maximumSpeed > calculatedMinimumSpeed) ? maximumSpeed : calculatedMinimumSpeed;
 
 			// Set the speed increment.
-			m_speedIncrement = Math.Abs(speedIncrement);
+			m_speedIncrement = System.Math.Abs(speedIncrement);
 
 			m_allowZeroSpeed = allowZeroSpeed;
 
@@ -71,7 +71,7 @@ namespace Syrofen.Water.Darwin.Scheduler.Engine
 
 					// Test to see if the speed increment "overshoots" given the range of speed values provided. This means that
 					// the maximum speed value is not a "multiple" of the speed increment.
-					if ((Math.Ceiling(calculatedRange / m_speedIncrement) > Math.Ceiling(minimumRange / m_speedIncrement)))
+					if ((System.Math.Ceiling(calculatedRange / m_speedIncrement) > System.Math.Ceiling(minimumRange / m_speedIncrement)))
 					{
 						calculatedRange = minimumRange;
 					}
@@ -79,7 +79,7 @@ namespace Syrofen.Water.Darwin.Scheduler.Engine
 					// The step count is rounded up, so the actual step never exceeds the requested
 					// increment. For min 0.5, max 1.0 and increment 0.2, the count is 3, the step
 					// is about 0.1667, and the list is 0.5, 0.6667, 0.8333, 1.0.
-					double number = Math.Ceiling(calculatedRange / m_speedIncrement);
+					double number = System.Math.Ceiling(calculatedRange / m_speedIncrement);
 
 					double calculatedSpeedIncrement = calculatedRange / number;
 

@@ -79,7 +79,7 @@ namespace Syrofen.Water.Darwin.Scheduler.Engine
          }            
          else
          {
-            return ( Math.Abs( Convert.ToDouble( Violations[ Violations.Count - 1 ] ) ) * PenaltyFactor );
+            return ( System.Math.Abs( Convert.ToDouble( Violations[ Violations.Count - 1 ] ) ) * PenaltyFactor );
          }
       }
 
