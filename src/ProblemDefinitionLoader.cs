@@ -237,18 +237,27 @@ public partial class ProblemDefinitionLoader
                     continue;
                 }
 
-                object pumpStationReferenceValue = NumericalEngineInput.GetSupportElementValue("SchedulerPumpStationDecision", 
-                                                                                               "SchedulerPumpStationDecision_PumpStationID", pumpStationDecisionId);
-                int pumpStationId = ValidateReferencedElement(pumpStationReferenceValue,
-                                                              ModelingElementType.Physical, pumpStationDecisionId, 
-                                                              MessageKeys.SchedulerInvalidPumpStationDecisionPumpStationReference, (int)MessageKeys.SchedulerInvalidPumpStationDecisionPumpStationReference, 
-                                                              MessageKeys.SchedulerUndefinedPumpStationDecisionPumpStationReference, (int)MessageKeys.SchedulerUndefinedPumpStationDecisionPumpStationReference);
+                int pumpStationId = GetPumpStationIdFor(pumpStationDecisionId);
 
                 AddPumpIDsByPumpDefinition(pumpStationMap, GetPumpIDsForPumpStation(pumpStationId));
             }
         }
 
         return pumpStationMap;
+    }
+
+    /// <summary>
+    /// Returns the pump station a pump station decision refers to, or 0 (with a validation error)
+    /// when the reference is missing or invalid.
+    /// </summary>
+    private int GetPumpStationIdFor(int pumpStationDecisionId)
+    {
+        object pumpStationReferenceValue = NumericalEngineInput.GetSupportElementValue("SchedulerPumpStationDecision", 
+                                                                                       "SchedulerPumpStationDecision_PumpStationID", pumpStationDecisionId);
+        return ValidateReferencedElement(pumpStationReferenceValue,
+                                         ModelingElementType.Physical, pumpStationDecisionId, 
+                                         MessageKeys.SchedulerInvalidPumpStationDecisionPumpStationReference, (int)MessageKeys.SchedulerInvalidPumpStationDecisionPumpStationReference, 
+                                         MessageKeys.SchedulerUndefinedPumpStationDecisionPumpStationReference, (int)MessageKeys.SchedulerUndefinedPumpStationDecisionPumpStationReference);
     }
 
     /// <summary>
@@ -781,12 +790,7 @@ public partial class ProblemDefinitionLoader
 
         bool validTiming = ValidateTimeFromStartAndDurationForPumpDecision(pumpStationDecisionId, timeFromStart, duration);
 
-        object pumpStationReferenceValue = NumericalEngineInput.GetSupportElementValue("SchedulerPumpStationDecision", 
-                                                                                       "SchedulerPumpStationDecision_PumpStationID", pumpStationDecisionId);
-        int pumpStationId = ValidateReferencedElement(pumpStationReferenceValue,
-                                                      ModelingElementType.Physical, pumpStationDecisionId, 
-                                                      MessageKeys.SchedulerInvalidPumpStationDecisionPumpStationReference, (int)MessageKeys.SchedulerInvalidPumpStationDecisionPumpStationReference, 
-                                                      MessageKeys.SchedulerUndefinedPumpStationDecisionPumpStationReference, (int)MessageKeys.SchedulerUndefinedPumpStationDecisionPumpStationReference);
+        int pumpStationId = GetPumpStationIdFor(pumpStationDecisionId);
         if (pumpStationId == 0)
         {
             return;
