@@ -37,6 +37,8 @@ namespace Syrofen.Water.Darwin.Scheduler.Engine.Tests
 		public Action StoppingHook;
 		/// <summary>The answer to the oversized-problem question.</summary>
 		public bool AcceptOversizedProblem = true;
+		/// <summary>The model of the last load.</summary>
+		public HostModel Model;
 
 		public int Generations;
 		public int Eras;
@@ -93,11 +95,11 @@ namespace Syrofen.Water.Darwin.Scheduler.Engine.Tests
 		/// </summary>
 		public SchedulerEngineAdapter Load(string modelPath, int schedulerRunId)
 		{
-			HostModel model = ModelFile.Load(modelPath);
+			Model = ModelFile.Load(modelPath);
 			SchedulerEngineAdapter adapter = new SchedulerEngineAdapter(this);
 			adapter.SetSchedulerLicensingInfo(new License("Scheduler"));
 			adapter.SetWaterLicensingInfo(new License("Water"));
-			adapter.LoadProblemDefinition(model.DomainDataSet, model, this, this, this, this, this, this,
+			adapter.LoadProblemDefinition(Model.DomainDataSet, Model, this, this, this, this, this, this,
 				ResultsFileName(modelPath), schedulerRunId, 1);
 			return adapter;
 		}
