@@ -172,13 +172,7 @@ namespace Syrofen.Water.Darwin.Scheduler.Engine.Tests
 			TestHost host = new TestHost();
 			SchedulerEngineAdapter adapter = host.Load(modelPath, CostRunId);
 			SchedulerProblemDefinitionBase problem = adapter.SchedulerProblemDefinition;
-			Chromosome seed = null;
-			host.StoppingHook = delegate
-			{
-				seed = problem.GeneticAlgorithm.TopSolutions.Chromosomes[0];
-				TestHost.SetAllGenes(seed, 0.7);
-				problem.GenerateSeed(seed);
-			};
+			host.SeedWhenStopping(problem, 0.7);
 
 			adapter.StartOptimization();
 
@@ -190,7 +184,7 @@ namespace Syrofen.Water.Darwin.Scheduler.Engine.Tests
 				bool off = (hour >= 3 && hour <= 5) || hour == 7 || hour == 8 || (hour >= 15 && hour <= 17);
 				expected[24 + hour] = off ? 0.0 : 0.95;
 			}
-			Assert.Equal(expected, seed.Genes.Select(gene => System.Math.Round(gene.Value, 6)).ToArray());
+			Assert.Equal(expected, host.Seed.Genes.Select(gene => System.Math.Round(gene.Value, 6)).ToArray());
 		}
 
 		/// <summary>J7: more GA decisions than the threshold turn single fixed-speed decisions parameterized, seeded from the representative scenario.</summary>
@@ -218,13 +212,7 @@ namespace Syrofen.Water.Darwin.Scheduler.Engine.Tests
 
 			Assert.False(problem.GetHasSingleFixedSpeedPumpDecisions());
 			Assert.Equal(3, problem.GetTotalGADecisionCount());
-			Chromosome seed = null;
-			host.StoppingHook = delegate
-			{
-				seed = problem.GeneticAlgorithm.TopSolutions.Chromosomes[0];
-				TestHost.SetAllGenes(seed, 0.0);
-				problem.GenerateSeed(seed);
-			};
+			host.SeedWhenStopping(problem, 0.0);
 
 			adapter.StartOptimization();
 
@@ -233,7 +221,7 @@ namespace Syrofen.Water.Darwin.Scheduler.Engine.Tests
 			Assert.Equal(1, header[3]);
 			Assert.Equal(97, header[5]);
 			// One start, six hours long, at 6 h.
-			Assert.Equal(new double[] { 1.0, 21600.0, 21600.0 }, seed.Genes.Take(3).Select(gene => gene.Value).ToArray());
+			Assert.Equal(new double[] { 1.0, 21600.0, 21600.0 }, host.Seed.Genes.Take(3).Select(gene => gene.Value).ToArray());
 		}
 
 		/// <summary>J8: a fixed- and a variable-speed pump station decision, with a battery's lag pumps, load and run.</summary>

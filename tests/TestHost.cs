@@ -46,6 +46,8 @@ namespace Syrofen.Water.Darwin.Scheduler.Engine.Tests
 		public int EngineUses;
 		public int OversizedProblemQuestions;
 		public OptimizationCompletedReason? StopReason;
+		/// <summary>The chromosome SeedWhenStopping seeded.</summary>
+		public Chromosome Seed;
 		public double BestFitness = double.MaxValue;
 		public List<double> BestViolations = new List<double>();
 
@@ -117,6 +119,20 @@ namespace Syrofen.Water.Darwin.Scheduler.Engine.Tests
 			{
 				gene.SetClosestGeneValueForRealValue(value);
 			}
+		}
+
+		/// <summary>
+		/// When the run stops, sets every gene of a copy of its best solution to startValue and
+		/// seeds it from the representative scenario into Seed.
+		/// </summary>
+		public void SeedWhenStopping(SchedulerProblemDefinitionBase problem, double startValue)
+		{
+			StoppingHook = delegate
+			{
+				Seed = problem.GeneticAlgorithm.TopSolutions.Chromosomes[0];
+				SetAllGenes(Seed, startValue);
+				problem.GenerateSeed(Seed);
+			};
 		}
 
 		#endregion
