@@ -75,7 +75,7 @@ namespace Syrofen.Water.Darwin.Scheduler.Engine.Tests
 			Assert.Equal(OptimizationCompletedReason.MaximumGenerationsReached, host.StopReason);
 			Assert.Equal(10, host.Generations);
 			Assert.True(host.Trials >= 50);
-			Assert.NotEmpty(host.BestViolations);
+			Assert.Equal(0.0, host.BestViolations.Last());
 			Assert.True(host.BestFitness < allOn.Chromosomes[0].Fitness);
 
 			string resultsFileName = TestHost.ResultsFileName(modelPath);
@@ -94,7 +94,7 @@ namespace Syrofen.Water.Darwin.Scheduler.Engine.Tests
 
 		#region Tests
 
-		/// <summary>J1: a minimum cost run finds a schedule cheaper than all pumps on and writes its top solutions.</summary>
+		/// <summary>J1: a minimum cost run finds a schedule cheaper than all pumps on that meets the constraints, and writes its top solutions.</summary>
 		[Fact]
 		public void CostRunBeatsAllOnAndWritesItsTopSolutions()
 		{
