@@ -179,7 +179,7 @@ namespace Syrofen.Water.Darwin.Scheduler.Engine.Tests
 		/// Parameterized pump status: a full day from time 0 is always on; no run time or no starts
 		/// is always off; each start's share (weights (i + 1) ^ split) is rounded to whole intervals
 		/// (halves up); start i + 1 follows start i after twice its run plus (separation - 1) even
-		/// shares; run periods are half-open.
+		/// shares, each rounded the same way; run periods are half-open.
 		/// </summary>
 		[Fact]
 		public void ParameterizedDecisionSpreadsRunTimeOverStarts()
@@ -188,14 +188,14 @@ namespace Syrofen.Water.Darwin.Scheduler.Engine.Tests
 			Func<int, int, int, int, double, string> onHours = (starts, duration, startTime, separation, split) =>
 				string.Join(",", Enumerable.Range(0, 24).Where(hour => decision.GetPumpStatus(hour * 3600, starts, duration, startTime, separation, split) == 1.0));
 
-			Assert.Equal(string.Join(",", Enumerable.Range(0, 24)), onHours(1, 86400, 0, 1, 0.0));
+			Assert.Equal(string.Join(",", Enumerable.Range(0, 24)), onHours(3, 86400, 0, 1, 0.0));
 			Assert.Equal("", onHours(2, 0, 0, 1, 0.0));
 			Assert.Equal("", onHours(0, 7200, 0, 1, 0.0));
 			Assert.Equal("1,2", onHours(1, 7200, 3600, 1, 0.0));
 			Assert.Equal("0,1", onHours(1, 5400, 0, 1, 0.0));
 			Assert.Equal("0", onHours(1, 5399, 0, 1, 0.0));
 			Assert.Equal("0,1,4,5", onHours(2, 14400, 0, 1, 0.0));
-			Assert.Equal("0,1,8,9", onHours(2, 14400, 0, 3, 0.0));
+			Assert.Equal("0,1,8,9", onHours(2, 10800, 0, 3, 0.0));
 			Assert.Equal("0,2,3", onHours(2, 10800, 0, 1, 1.0));
 			Assert.Equal("0,1,4", onHours(2, 10800, 0, 1, -1.0));
 		}
