@@ -206,8 +206,8 @@ namespace Syrofen.Water.Darwin.Scheduler.Engine.Tests
 
 		/// <summary>
 		/// Energy price pattern: the average price is time-weighted over the breakpoints inside the
-		/// interval, also across repeats of the pattern; a zero-length interval gives the spot price
-		/// and an empty pattern prices at 1.
+		/// interval, also across repeats of the pattern (which repeats every last time - first time);
+		/// a zero-length interval gives the spot price and an empty pattern prices at 1.
 		/// </summary>
 		[Fact]
 		public void EnergyPriceAverageIsTimeWeightedAcrossRepeats()
@@ -219,6 +219,8 @@ namespace Syrofen.Water.Darwin.Scheduler.Engine.Tests
 			Assert.Equal(0.16, tariff.GetAverageEnergyPriceBetweenTimes(108000, 118800), 9);
 			Assert.Equal(0.104, tariff.GetAverageEnergyPriceBetweenTimes(82800, 118800), 9);
 			Assert.Equal(0.2, tariff.GetAverageEnergyPriceBetweenTimes(30000, 30000), 9);
+			// A pattern from 3600 to 10800 repeats every 7200 s, so 0 to 3600 is priced by its previous repeat.
+			Assert.Equal(1.5, NewPattern(3600, 1.0, 7200, 2.0, 10800, 1.0).GetAverageEnergyPriceBetweenTimes(0, 7200), 9);
 			Assert.Equal(1.0, new EnergyPricePattern().GetAverageEnergyPriceBetweenTimes(0, 3600), 9);
 		}
 
