@@ -169,9 +169,8 @@ namespace Syrofen.Water.Darwin.Scheduler.Engine
 
         public override int GetNumberOfGADecisions()
         {
-            // Counts three decisions per pump, lead and each lag, although five genes are
-            // registered for every pump.
-            return (SecondaryPumpIDs.Count + 1) * 3;
+            // Five genes per pump, lead and each lag, as InitializeDecisions registers them.
+            return (SecondaryPumpIDs.Count + 1) * 5;
         }
 
         #endregion

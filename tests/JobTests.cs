@@ -211,7 +211,7 @@ namespace Syrofen.Water.Darwin.Scheduler.Engine.Tests
 			SchedulerProblemDefinitionBase problem = adapter.SchedulerProblemDefinition;
 
 			Assert.False(problem.GetHasSingleFixedSpeedPumpDecisions());
-			Assert.Equal(3, problem.GetTotalGADecisionCount());
+			Assert.Equal(5, problem.GetTotalGADecisionCount());
 			host.SeedWhenStopping(problem, 0.0);
 
 			adapter.StartOptimization();
@@ -221,6 +221,7 @@ namespace Syrofen.Water.Darwin.Scheduler.Engine.Tests
 			Assert.Equal(1, header[3]);
 			Assert.Equal(97, header[5]);
 			// One start, six hours long, at 6 h.
+			Assert.Equal(5, host.Seed.Genes.Count);
 			Assert.Equal(new double[] { 1.0, 21600.0, 21600.0 }, host.Seed.Genes.Take(3).Select(gene => gene.Value).ToArray());
 		}
 

@@ -49,8 +49,6 @@ namespace Syrofen.Water.Darwin.Scheduler.Engine.Tests
 				JsonNode run = TestHost.Run(model, 210);
 				run["RunPumpDecisionsCollection"].AsArray().RemoveAt(0);
 				run["RunPumpStationDecisionsCollection"].AsArray().Clear();
-				run["SchedulerRun_PopulationSize"] = 20;
-				run["SchedulerRun_MaximumGenerations"] = 10;
 				foreach (string penalty in new string[] { "Pressure", "Velocity", "PumpStarts", "Tank", "TankLevel" })
 				{
 					run["SchedulerRun_" + penalty + "Penalty"] = 1e-6;
