@@ -22,6 +22,9 @@ using Xunit;
 
 namespace Syrofen.Water.Darwin.Scheduler.Engine.Tests
 {
+	/// <summary>
+	/// One test per job of the scheduler engine.
+	/// </summary>
 	public class JobTests
 	{
 		#region Constants
