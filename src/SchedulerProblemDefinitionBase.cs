@@ -1877,12 +1877,13 @@ namespace Syrofen.Water.Darwin.Scheduler.Engine
 			int separationFactor, double splitExponent)
 		{
 			ParameterizedFixedSpeedPumpDecision pumpDecision = null;
-			for (int i = 0; i < Decisions.Count && pumpDecision == null; i++)
+			for (int i = 0; i < Decisions.Count; i++)
 			{
-				pumpDecision = Decisions[i] as ParameterizedFixedSpeedPumpDecision;
-				if (pumpDecision != null && pumpDecision.DecisionID != pumpID && !pumpDecision.SecondaryPumpIDs.Contains(pumpID))
+				ParameterizedFixedSpeedPumpDecision candidate = Decisions[i] as ParameterizedFixedSpeedPumpDecision;
+				if (candidate != null && (candidate.DecisionID == pumpID || candidate.SecondaryPumpIDs.Contains(pumpID)))
 				{
-					pumpDecision = null;
+					pumpDecision = candidate;
+					break;
 				}
 			}
 
