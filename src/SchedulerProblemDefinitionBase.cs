@@ -1975,10 +1975,7 @@ namespace Syrofen.Water.Darwin.Scheduler.Engine
 				double lagSpeedCount = 0.0;
 				for (int i = 0; i < secondaryPumpIDs.Count; i++)
 				{
-					PumpSpeedStatusPair iPumpResult = pumpResults[secondaryPumpIDs[i]];
-
-					if ((iPumpResult.Speed > 0.01) &&
-					    (iPumpResult.Status > 2.1))
+					if (IsRunning(pumpResults[secondaryPumpIDs[i]]))
 					{
 						lagSpeedCount = lagSpeedCount + 1;
 					}
