@@ -370,7 +370,7 @@ namespace Syrofen.Domain
 			SupportElementTable table;
 			if (!m_tables.TryGetValue(supportElementTypeName, out table))
 			{
-				table = new SupportElementTable(supportElementTypeName);
+				table = new SupportElementTable();
 			}
 
 			return table;
@@ -391,22 +391,16 @@ namespace Syrofen.Domain
 			SupportElementTable table;
 			if (!m_tables.TryGetValue(tableName, out table))
 			{
-				table = new SupportElementTable(tableName);
+				table = new SupportElementTable();
 				m_tables.Add(tableName, table);
 			}
 
 			foreach (JsonElement json in elements.EnumerateArray())
 			{
 				ModelElement element = new ModelElement(ReadInt(json, "ID"), 0, ReadLabel(json), tableName);
-				Dictionary<string, object> fields = new Dictionary<string, object>();
-				foreach (JsonProperty property in json.EnumerateObject())
-				{
-					if (property.Name != "ID" && property.Name != "Label")
-					{
-						fields[property.Name] = ReadValue(property.Value, tableName + " " + element.Id.ToString(CultureInfo.InvariantCulture) + " " + property.Name);
-					}
-				}
-
+				Dictionary<string, object> fields = ReadFields(json, tableName + " " + element.Id.ToString(CultureInfo.InvariantCulture));
+				fields.Remove("ID");
+				fields.Remove("Label");
 				element.Alternatives.Add(SupportAlternative, fields);
 				AddElement(element);
 				table.Elements.Add(element);
@@ -619,17 +613,7 @@ namespace Syrofen.Domain
 	/// </summary>
 	internal class SupportElementTable : ISupportElementManager
 	{
-		internal SupportElementTable(string name)
-		{
-			m_name = name;
-		}
-
 		internal readonly List<ModelElement> Elements = new List<ModelElement>();
-
-		public string SupportElementTypeName
-		{
-			get { return m_name; }
-		}
 
 		public object GetFieldValue(string fieldName, int supportElementId)
 		{
@@ -643,8 +627,6 @@ namespace Syrofen.Domain
 
 			return null;
 		}
-
-		private readonly string m_name;
 	}
 
 	/// <summary>
@@ -664,7 +646,7 @@ namespace Syrofen.Domain
 						m_id = property.Value.GetInt32();
 						break;
 					case "Label":
-						m_label = property.Value.GetString();
+						// A scenario's label is for the file's reader; nothing asks for it.
 						break;
 					case "CalculationOptions":
 						m_options = HostModel.ReadFields(property.Value, "scenario options");
@@ -683,11 +665,6 @@ namespace Syrofen.Domain
 			get { return m_id; }
 		}
 
-		public string Label
-		{
-			get { return m_label; }
-		}
-
 		internal object GetCalculationOption(string fieldName)
 		{
 			object value;
@@ -701,7 +678,6 @@ namespace Syrofen.Domain
 		}
 
 		private readonly int m_id;
-		private readonly string m_label;
 		private readonly Dictionary<string, object> m_options;
 		private readonly Dictionary<string, object> m_engineTimes;
 	}

@@ -164,9 +164,6 @@ namespace Syrofen.Domain
 	{
 		/// <summary>The scenario's ID.</summary>
 		int Id { get; }
-
-		/// <summary>The scenario's label.</summary>
-		string Label { get; }
 	}
 
 	/// <summary>
@@ -183,9 +180,6 @@ namespace Syrofen.Domain
 	/// </summary>
 	public interface ISupportElementManager
 	{
-		/// <summary>The table's name.</summary>
-		string SupportElementTypeName { get; }
-
 		/// <summary>A field of an element of the table; null when unset or not in the table.</summary>
 		object GetFieldValue(string fieldName, int supportElementId);
 	}
