@@ -679,6 +679,13 @@ namespace Syrofen.Calculations.GeneticAlgorithm
 			}
 		}
 
+		/// <summary>A random value index other than valueIndex, out of valueCount (at least 2).</summary>
+		private protected int OtherValueIndex(int valueIndex, int valueCount)
+		{
+			int otherValueIndex = Generator.Next(valueCount - 1);
+			return (otherValueIndex >= valueIndex) ? otherValueIndex + 1 : otherValueIndex;
+		}
+
 		/// <summary>Compares fitness values, lower first; NaN counts as worst.</summary>
 		private protected static int CompareFitness(double first, double second)
 		{
@@ -1091,8 +1098,7 @@ namespace Syrofen.Calculations.GeneticAlgorithm
 
 				if (Generator.NextDouble() < ProbabilityOfMutation)
 				{
-					int valueIndex = Generator.Next(gene.Values.Length - 1);
-					gene.ValueIndex = (valueIndex >= gene.ValueIndex) ? valueIndex + 1 : valueIndex;
+					gene.ValueIndex = OtherValueIndex(gene.ValueIndex, gene.Values.Length);
 				}
 				else if (Generator.NextDouble() < ProbabilityOfCreepingMutations)
 				{

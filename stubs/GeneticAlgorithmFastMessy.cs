@@ -309,8 +309,7 @@ namespace Syrofen.Calculations.GeneticAlgorithm
 				int valueCount = m_template.Genes[partialSolution.Loci[i]].Values.Length;
 				if (valueCount > 1 && Generator.NextDouble() < ProbabilityOfMutation)
 				{
-					int valueIndex = Generator.Next(valueCount - 1);
-					partialSolution.ValueIndices[i] = (valueIndex >= partialSolution.ValueIndices[i]) ? valueIndex + 1 : valueIndex;
+					partialSolution.ValueIndices[i] = OtherValueIndex(partialSolution.ValueIndices[i], valueCount);
 				}
 			}
 		}
