@@ -96,6 +96,7 @@ public partial class ProblemDefinitionLoader
         m_numericalEngineInput = numericalEngineInput;
 
         m_schedulerStudyId = (int)numericalEngineInput.GetSupportElementValue("SchedulerRun", "SchedulerRun_ParentStudyID", schedulerRunId);
+        waterNumericalEngine.SetEngineUseNotificationCallBack(engineUseNotificationCallBack);
 
         m_schedulerProblemDefinitionBase = GetProblemDefinition(optimizationFeedBack, messyOptimizationFeedBack, fitnessEvaluationFeedBack,
                                                                 schedulerRunFeedBack, schedulerUIResponsiveness, scenario,

@@ -192,23 +192,14 @@ namespace Syrofen.Calculations.Pressure.NumericalEngine
 namespace Syrofen.Calculations.Pressure.Domain
 {
 	/// <summary>
-	/// Base of the water engines: keeps the licence.
+	/// Base of the water engines.
 	/// </summary>
 	public abstract class WaterNumericalEngineBase
 	{
-		/// <summary>Keeps the licence the engine is given (nothing checks it).</summary>
+		/// <summary>Takes the licence the engine is given (nothing checks it).</summary>
 		public void SetLicensingInfo(License license)
 		{
-			m_license = license;
 		}
-
-		/// <summary>The licence last given.</summary>
-		public License LicensingInfo
-		{
-			get { return m_license; }
-		}
-
-		private License m_license;
 	}
 
 	/// <summary>
@@ -271,6 +262,29 @@ namespace Syrofen.Calculations.Pressure.Domain
 		public ResultDataConnection ResultDataConnection
 		{
 			get { return m_resultDataConnection; }
+		}
+
+		#endregion
+
+		#region Public Methods
+
+		/// <summary>Keeps the callback to tell when the host takes the engine back.</summary>
+		public void SetEngineUseNotificationCallBack(IEngineUseNotificationCallBack engineUseNotificationCallBack)
+		{
+			m_engineUseNotificationCallBack = engineUseNotificationCallBack;
+		}
+
+		/// <summary>
+		/// The host takes the engine for a calculation of its own: the kept callback (the scheduler
+		/// problem that holds the engine) is told first, so it can release the engine.
+		/// </summary>
+		public void TakeForHostCalculation()
+		{
+			CheckNotClosed();
+			if (m_engineUseNotificationCallBack != null)
+			{
+				m_engineUseNotificationCallBack.OnPressureEngineUse();
+			}
 		}
 
 		#endregion
@@ -959,6 +973,7 @@ namespace Syrofen.Calculations.Pressure.Domain
 
 		private readonly INumericalEngineInput m_model;
 		private readonly WaterResultDataConnection m_resultDataConnection;
+		private IEngineUseNotificationCallBack m_engineUseNotificationCallBack;
 		private Network m_network;
 		private bool m_isOpen;
 		private bool m_isClosed;

@@ -24,9 +24,6 @@ namespace Syrofen.Support.User
 		/// <summary>The message key; 0 (no named key) for messages of the hydraulic engine.</summary>
 		MessageKeys MessageKey { get; }
 
-		/// <summary>The parameters the message was created with (never null).</summary>
-		object[] MessageParameters { get; }
-
 		/// <summary>Readable text of the message.</summary>
 		string Message { get; }
 	}
@@ -45,8 +42,7 @@ namespace Syrofen.Support.User
 		{
 			m_elementId = elementId;
 			m_messageKey = messageKey;
-			m_messageParameters = messageParameters ?? new object[0];
-			m_message = message ?? BuildMessage(elementId, messageKey, m_messageParameters);
+			m_message = message ?? BuildMessage(elementId, messageKey, messageParameters ?? new object[0]);
 		}
 
 		#endregion
@@ -59,21 +55,8 @@ namespace Syrofen.Support.User
 		/// <summary>The message key.</summary>
 		public MessageKeys MessageKey { get { return m_messageKey; } }
 
-		/// <summary>The message parameters.</summary>
-		public object[] MessageParameters { get { return m_messageParameters; } }
-
 		/// <summary>Readable text of the message.</summary>
 		public string Message { get { return m_message; } }
-
-		#endregion
-
-		#region Public Methods
-
-		/// <summary>Returns the message text.</summary>
-		public override string ToString()
-		{
-			return m_message;
-		}
 
 		#endregion
 
@@ -102,7 +85,6 @@ namespace Syrofen.Support.User
 
 		private int m_elementId;
 		private MessageKeys m_messageKey;
-		private object[] m_messageParameters;
 		private string m_message;
 
 		#endregion
@@ -478,23 +460,14 @@ namespace Syrofen.Methods.WaterModel
 namespace Syrofen.LicensingFacade
 {
 	/// <summary>
-	/// A licence as the host hands it over. A plain holder; nothing checks it.
+	/// A licence as the host hands it over; nothing checks it.
 	/// </summary>
 	public class License
 	{
 		/// <summary>Creates a licence for a product name.</summary>
 		public License(string productName)
 		{
-			m_productName = productName;
 		}
-
-		/// <summary>The licensed product's name.</summary>
-		public string ProductName
-		{
-			get { return m_productName; }
-		}
-
-		private readonly string m_productName;
 	}
 }
 

@@ -10,7 +10,7 @@ using System.Linq;
 using System.Text.Json.Nodes;
 
 using Syrofen.Calculations.GeneticAlgorithm;
-using Syrofen.Calculations.Pressure.NumericalEngine;
+using Syrofen.Calculations.Pressure.Domain;
 using Syrofen.Calculations.Support;
 using Syrofen.Domain;
 using Syrofen.Support.User;
@@ -305,16 +305,16 @@ namespace Syrofen.Water.Darwin.Scheduler.Engine.Tests
 			Assert.Equal(2, problem.GeneticAlgorithm.TopSolutionsToKeep);
 		}
 
-		/// <summary>J11: the engine-use notification reaches the host and releases the problem's engine.</summary>
+		/// <summary>J11: the host taking the loaded problem's engine is told to the host's callback and releases the engine.</summary>
 		[Fact]
 		public void EngineUseNotificationReachesTheHostAndClosesTheEngine()
 		{
 			string modelPath = TestHost.WriteModel(model => { }, true);
 			TestHost host = new TestHost();
-			SchedulerEngineAdapter adapter = host.Load(modelPath, CostRunId);
-			IPressureEngineHydraulics engine = (IPressureEngineHydraulics)host.Model.DomainDataSet.NumericalEngine("EpaNetEngine");
+			host.Load(modelPath, CostRunId);
+			WaterNumericalEngine engine = (WaterNumericalEngine)host.Model.DomainDataSet.NumericalEngine("EpaNetEngine");
 
-			adapter.OnPressureEngineUse();
+			engine.TakeForHostCalculation();
 
 			Assert.Equal(1, host.EngineUses);
 			Assert.Throws<EngineFatalErrorException>(() => engine.OpenHydraulicEngine());
