@@ -11,6 +11,7 @@ using System.Text.Json.Nodes;
 
 using Syrofen.Calculations.GeneticAlgorithm;
 using Syrofen.Calculations.Pressure.Domain;
+using Syrofen.Calculations.Pressure.NumericalEngine;
 using Syrofen.Calculations.Support;
 using Syrofen.Domain;
 using Syrofen.Support.User;
@@ -150,9 +151,9 @@ namespace Syrofen.Water.Darwin.Scheduler.Engine.Tests
 			Assert.Contains(MessageKeys.SchedulerInvalidMinToMaxTankLevels, keys);
 		}
 
-		/// <summary>J5: declining the oversized-problem question cancels the load.</summary>
+		/// <summary>J5: declining the oversized-problem question, or going on without representative results, cancels the load.</summary>
 		[Fact]
-		public void DecliningAnOversizedProblemCancelsTheLoad()
+		public void DecliningAUserWarningCancelsTheLoad()
 		{
 			string modelPath = TestHost.WriteModel(model =>
 				model["Scenarios"][0]["EngineTimes"]["EpsType_HydraulicTimeStep"] = 600, false);
@@ -164,33 +165,48 @@ namespace Syrofen.Water.Darwin.Scheduler.Engine.Tests
 
 			Assert.Equal(1, host.OversizedProblemQuestions);
 			Assert.Equal(MessageKeys.SchedulerCancelledDueToOversizedProblem, exception.UserNotifications.Single().MessageKey);
+
+			host.AcceptOversizedProblem = true;
+			host.AcceptUncalculatedScenario = false;
+			exception = Assert.Throws<EngineFatalErrorException>(() => host.Load(modelPath, CostRunId));
+
+			Assert.Equal(MessageKeys.SchedulerCancelledDueToOversizedProblem, exception.UserNotifications.Single().MessageKey);
 		}
 
-		/// <summary>J6: the seed takes the representative scenario's schedule of each pump.</summary>
+		/// <summary>J6: the seed takes the representative scenario's schedule of each pump and the running lag pumps of each station.</summary>
 		[Fact]
 		public void SeedTakesTheRepresentativeSchedule()
 		{
-			string modelPath = TestHost.WriteModel(model =>
-				TestHost.Run(model, CostRunId)["RunPumpStationDecisionsCollection"].AsArray().Clear(), true);
+			string modelPath = TestHost.WriteModel(model => { }, true);
 			TestHost host = new TestHost();
 			SchedulerEngineAdapter adapter = host.Load(modelPath, CostRunId);
 			SchedulerProblemDefinitionBase problem = adapter.SchedulerProblemDefinition;
-			host.SeedWhenStopping(problem, 0.7);
+			host.SeedWhenStopping(problem, 0.0);
 
 			adapter.StartOptimization();
 
-			// PMP-1 runs all day; PMP-2 runs at 0.95 except at 3-5 h, 7-8 h and 15-17 h.
-			double[] expected = new double[48];
+			// PMP-1 runs all day; PMP-2 runs at 0.95 except at 3-5 h, 7-8 h and 15-17 h. PS-1 from 12 h, a
+			// speed and a running secondary pump count each hour: PMP-3 runs except at 16 h and 23 h;
+			// VSPB-1 and its first lag pump run at 12 h, VSPB-1 alone at 13 h.
+			double[] expected = new double[72];
 			for (int hour = 0; hour < 24; hour++)
 			{
 				expected[hour] = 1.0;
 				bool off = (hour >= 3 && hour <= 5) || hour == 7 || hour == 8 || (hour >= 15 && hour <= 17);
 				expected[24 + hour] = off ? 0.0 : 0.95;
 			}
+
+			for (int hour = 12; hour < 24; hour++)
+			{
+				expected[48 + (hour - 12) * 2] = hour == 16 || hour == 23 ? 0.0 : 1.0;
+			}
+
+			expected[49] = 2.0;
+			expected[51] = 1.0;
 			Assert.Equal(expected, host.Seed.Genes.Select(gene => System.Math.Round(gene.Value, 6)).ToArray());
 		}
 
-		/// <summary>J7: more GA decisions than the threshold turn single fixed-speed decisions parameterized, seeded from the representative scenario.</summary>
+		/// <summary>J7: more GA decisions than the threshold turn single fixed-speed decisions parameterized, seeded from the representative scenario's starts and the separation and split that match it.</summary>
 		[Fact]
 		public void ManySingleFixedSpeedDecisionsLoadParameterizedAndRun()
 		{
@@ -201,13 +217,14 @@ namespace Syrofen.Water.Darwin.Scheduler.Engine.Tests
 				run["RunPumpDecisionsCollection"].AsArray().RemoveAt(1);
 				run["RunPumpStationDecisionsCollection"].AsArray().Clear();
 			}, false);
-			// PMP-1 runs from 6 h to 12 h in the representative scenario.
+			// PMP-1 runs from 6 h to 8 h and from 16 h to 20 h in the representative scenario.
 			IEnumerable<int> times = Enumerable.Range(0, 97).Select(step => step * 900);
 			File.WriteAllLines(modelPath + ".1.results", new string[]
 			{
 				"OLDMODELIDS no",
 				"TIMESTEPS " + string.Join(" ", times),
-				"PUMP 20 " + string.Join(" ", times.Select(time => time >= 21600 && time < 43200 ? "1/3" : "0/2"))
+				"PUMP 20 " + string.Join(" ", times.Select(time =>
+					(time >= 21600 && time < 28800) || (time >= 57600 && time < 72000) ? "1/3" : "0/2"))
 			});
 			TestHost host = new TestHost();
 			SchedulerEngineAdapter adapter = host.Load(modelPath, CostRunId);
@@ -223,12 +240,12 @@ namespace Syrofen.Water.Darwin.Scheduler.Engine.Tests
 			int[] header = ReadResultsHeader(TestHost.ResultsFileName(modelPath));
 			Assert.Equal(1, header[3]);
 			Assert.Equal(97, header[5]);
-			// One start, six hours long, at 6 h.
-			Assert.Equal(5, host.Seed.Genes.Count);
-			Assert.Equal(new double[] { 1.0, 21600.0, 21600.0 }, host.Seed.Genes.Take(3).Select(gene => gene.Value).ToArray());
+			// Two starts, six hours in all, the first at 6 h; one third of the time goes to the first
+			// start (split exponent 1) and the second comes 2 h + 2 x 3 h (separation factor 3) after it.
+			Assert.Equal(new double[] { 2.0, 21600.0, 21600.0, 3.0, 1.0 }, host.Seed.Genes.Select(gene => gene.Value).ToArray());
 		}
 
-		/// <summary>J8: a fixed- and a variable-speed pump station decision, with a battery's lag pumps, load and run.</summary>
+		/// <summary>J8: a fixed- and a variable-speed pump station decision load and run, and the battery's lag pumps pump.</summary>
 		[Fact]
 		public void PumpStationDecisionsLoadRunAndAreWritten()
 		{
@@ -248,6 +265,13 @@ namespace Syrofen.Water.Darwin.Scheduler.Engine.Tests
 			}, true);
 			TestHost host = new TestHost();
 			SchedulerEngineAdapter adapter = host.Load(modelPath, CostRunId);
+			IPressureEngineLinks links = (IPressureEngineLinks)host.Model.DomainDataSet.NumericalEngine("EpaNetEngine");
+			int firstLagPump = links.GetLinkIndex("300001150");
+			bool lagPumpRan = false;
+			host.TimeStepHook = delegate
+			{
+				lagPumpRan |= links.Flow(firstLagPump) > 0.0;
+			};
 
 			adapter.StartOptimization();
 
@@ -255,9 +279,10 @@ namespace Syrofen.Water.Darwin.Scheduler.Engine.Tests
 			int[] header = ReadResultsHeader(TestHost.ResultsFileName(modelPath));
 			Assert.Equal(1, header[13]);
 			Assert.Equal(1, header[14]);
+			Assert.True(lagPumpRan);
 		}
 
-		/// <summary>J9: a run stopped from a generation callback can resume to a later generation.</summary>
+		/// <summary>J9: a run stopped from a generation callback can resume to a later generation, evaluating on the reopened engine.</summary>
 		[Fact]
 		public void StoppedRunResumes()
 		{
@@ -283,6 +308,8 @@ namespace Syrofen.Water.Darwin.Scheduler.Engine.Tests
 
 			Assert.Equal(OptimizationCompletedReason.MaximumGenerationsReached, host.StopReason);
 			Assert.Equal(10, host.Generations);
+			// The results file's best solution, evaluated again on the reopened engine.
+			Assert.Equal(host.BestFitness, BitConverter.ToDouble(File.ReadAllBytes(TestHost.ResultsFileName(modelPath)), 64), 6);
 		}
 
 		/// <summary>J10: updating a loaded problem applies the run's new GA options.</summary>
@@ -327,7 +354,6 @@ namespace Syrofen.Water.Darwin.Scheduler.Engine.Tests
 			SchedulerInternalSettings.Clear();
 
 			Assert.Equal(4000, SchedulerInternalSettings.Instance().MaximumPrimordialPopulationSize);
-			Assert.Equal(72, SchedulerInternalSettings.Instance().ParameterizedDecisionCountThreshold);
 		}
 
 		/// <summary>J13: manual settings take one value per time step of a known decision of a pump decision type.</summary>

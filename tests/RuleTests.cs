@@ -260,7 +260,34 @@ namespace Syrofen.Water.Darwin.Scheduler.Engine.Tests
 
 		#endregion
 
-		#region Objective Order
+		#region Objectives
+
+		/// <summary>
+		/// Pump objective: with a price pattern it is the energy cost, each step's energy at the step's
+		/// average price; without one it is the energy use.
+		/// </summary>
+		[Fact]
+		public void PumpObjectiveIsItsEnergyCostWhenPriced()
+		{
+			WaterNumericalEngine engine = (WaterNumericalEngine)ModelFile.Load(TestHost.ModelPath).DomainDataSet.NumericalEngine("EpaNetEngine");
+			PumpObjectiveElement priced = new PumpObjectiveElement(20, "PMP-1", null, 300, 0.1, null, NewPattern(0, 0.08, 3600, 0.2, 7200, 0.08), engine);
+			PumpObjectiveElement unpriced = new PumpObjectiveElement(20, "PMP-1", null, 300, 0.1, null, engine);
+			engine.OpenHydraulicEngine();
+			engine.Status(engine.GetLinkIndex("20"), 1.0);
+			double[] energies = new double[3];
+			for (int hour = 0; hour < 3; hour++)
+			{
+				engine.RunSingleHydraulicTimeStepEx();
+				energies[hour] = engine.PumpEnergy(engine.GetLinkIndex("20"));
+				priced.RecordObjectiveValueForHydraulicTime(hour * 3600);
+				unpriced.RecordObjectiveValueForHydraulicTime(hour * 3600);
+				engine.GetNextHydraulicTimeStep();
+			}
+
+			// No efficiency curves: a step's energy is the power at its start over its hour.
+			Assert.Equal(energies[0] + energies[1], unpriced.GetObjectiveValue(), 9);
+			Assert.Equal(0.08 * energies[0] + 0.2 * energies[1], priced.GetObjectiveValue(), 9);
+		}
 
 		/// <summary>
 		/// Objective order: once a tank objective is in the list, adding any other objective throws

@@ -35,8 +35,12 @@ namespace Syrofen.Water.Darwin.Scheduler.Engine.Tests
 		public Action<int> GenerationHook;
 		/// <summary>Run when the optimisation is stopping, while the engine is still open.</summary>
 		public Action StoppingHook;
+		/// <summary>Run as an evaluation starts and after each of its hydraulic time steps.</summary>
+		public Action TimeStepHook;
 		/// <summary>The answer to the oversized-problem question.</summary>
 		public bool AcceptOversizedProblem = true;
+		/// <summary>The answer to the question whether to go on without representative results.</summary>
+		public bool AcceptUncalculatedScenario = true;
 		/// <summary>The model of the last load.</summary>
 		public HostModel Model;
 
@@ -204,6 +208,10 @@ namespace Syrofen.Water.Darwin.Scheduler.Engine.Tests
 
 		public void DoUIEvents()
 		{
+			if (TimeStepHook != null)
+			{
+				TimeStepHook();
+			}
 		}
 
 		public bool OnProblemLengthExceedsReasonableThreshold(int numberOfDecisions)
@@ -214,7 +222,7 @@ namespace Syrofen.Water.Darwin.Scheduler.Engine.Tests
 
 		public bool OnRepresentativeScenarioNotCalculated()
 		{
-			return true;
+			return AcceptUncalculatedScenario;
 		}
 
 		public void OnPressureEngineUse()
