@@ -273,12 +273,13 @@ namespace Syrofen.Water.Darwin.Scheduler.Engine.Tests
 			PumpObjectiveElement priced = new PumpObjectiveElement(20, "PMP-1", null, 300, 0.1, null, NewPattern(0, 0.08, 3600, 0.2, 7200, 0.08), engine);
 			PumpObjectiveElement unpriced = new PumpObjectiveElement(20, "PMP-1", null, 300, 0.1, null, engine);
 			engine.OpenHydraulicEngine();
-			engine.Status(engine.GetLinkIndex("20"), 1.0);
+			int pump = engine.GetLinkIndex("20");
+			engine.Status(pump, 1.0);
 			double[] energies = new double[3];
 			for (int hour = 0; hour < 3; hour++)
 			{
 				engine.RunSingleHydraulicTimeStepEx();
-				energies[hour] = engine.PumpEnergy(engine.GetLinkIndex("20"));
+				energies[hour] = engine.PumpEnergy(pump);
 				priced.RecordObjectiveValueForHydraulicTime(hour * 3600);
 				unpriced.RecordObjectiveValueForHydraulicTime(hour * 3600);
 				engine.GetNextHydraulicTimeStep();
