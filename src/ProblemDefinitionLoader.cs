@@ -240,7 +240,10 @@ public partial class ProblemDefinitionLoader
 
                 int pumpStationId = GetPumpStationIdFor(pumpStationDecisionId);
 
-                AddPumpIDsByPumpDefinition(pumpStationMap, GetPumpIDsForPumpStation(pumpStationId));
+                if (pumpStationId != 0)
+                {
+                    AddPumpIDsByPumpDefinition(pumpStationMap, GetPumpIDsForPumpStation(pumpStationId));
+                }
             }
         }
 
@@ -631,14 +634,14 @@ public partial class ProblemDefinitionLoader
 
                     if (!NumericalEngineInput.IsValidElementID(ModelingElementType.Support, pumpDecisionId))
                     {
-                        ValidationError((runPumpDecisionId != 0 ? runPumpDecisionId : pumpDecisionId), MessageKeys.SchedulerInvalidPumpDecisionPumpReference, (int)MessageKeys.SchedulerInvalidPumpDecisionPumpReference);
+                        ValidationError((runPumpDecisionId != 0 ? runPumpDecisionId : pumpDecisionId), MessageKeys.SchedulerInvalidPumpDecisionReference, (int)MessageKeys.SchedulerInvalidPumpDecisionReference);
 
                         pumpDecisionId = 0;
                     }
                 }
                 else
                 {
-                    ValidationError(runPumpDecisionId, MessageKeys.SchedulerUndefinedPumpDecisionPumpReference, (int)MessageKeys.SchedulerUndefinedPumpDecisionPumpReference);
+                    ValidationError(runPumpDecisionId, MessageKeys.SchedulerUndefinedPumpDecisionReference, (int)MessageKeys.SchedulerUndefinedPumpDecisionReference);
                 }
 
                 if (pumpDecisionId != 0)
@@ -936,7 +939,7 @@ public partial class ProblemDefinitionLoader
                             (int)MessageKeys.SchedulerInvalidMaximumSpeed);
         }
 
-        if (speedSettings.SpeedValueList.Length < 2)
+        if ((speedSettings.SpeedValueList.Length < 2) || (speedSettings.SpeedIncrement == 0.0))
         {
             ValidationError(pumpId, MessageKeys.SchedulerInvalidSpeedValueList, 
                             (int)MessageKeys.SchedulerInvalidSpeedValueList);
@@ -1304,6 +1307,11 @@ public partial class ProblemDefinitionLoader
                     }
                 }
             }
+        }
+
+        if (m_loadedPumpStartConstraintElements.Count > 0)
+        {
+            m_atLeastOneConstraintLoaded = true;
         }
     }
 

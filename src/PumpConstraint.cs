@@ -71,8 +71,9 @@ namespace Syrofen.Water.Darwin.Scheduler.Engine
       }
 
       /// <summary>
-      /// Writes only when the requested type is exactly this class, so a derived battery constraint
-      /// is not written as a plain pump. The last violation is truncated to an integer.
+      /// Writes when the pump constraint type is requested, so a derived battery constraint is
+      /// written with the pump constraints, as the results header counts them together. The last
+      /// violation is truncated to an integer.
       /// </summary>
       public override void Save( BinaryWriter binaryWriter, System.Type type )
       {

@@ -45,6 +45,9 @@ namespace Syrofen.Water.Darwin.Scheduler.Engine
 		private Dictionary<int, Dictionary<int, PumpSpeedStatusPair>>
 			m_representativeScenarioPumpResults;
 
+		// The engine's trial count before the first run prepared it (0 until then).
+		private int m_configuredNumberOfTrials;
+
 		private static int MAGIC_NUMBER = 47234787;
 		private static int FILE_VERSION = 4;
 		#endregion
@@ -194,13 +197,19 @@ namespace Syrofen.Water.Darwin.Scheduler.Engine
 			// The results file is written before listeners hear that the run stopped and before
 			// the engine is closed, because writing it re-evaluates the top solutions through the
 			// hydraulic engine.
-			SaveResultsFile(false);
-			if (m_optimizationFeedBack != null)
+			try
 			{
-				m_optimizationFeedBack.OnOptimizationStopped(optimizationCompletedReason);
+				SaveResultsFile(false);
 			}
+			finally
+			{
+				if (m_optimizationFeedBack != null)
+				{
+					m_optimizationFeedBack.OnOptimizationStopped(optimizationCompletedReason);
+				}
 
-			((IPressureEngineHydraulics) m_pressureEngineInterfaceBroker.PressureEngine).CloseHydraulicEngine();
+				((IPressureEngineHydraulics) m_pressureEngineInterfaceBroker.PressureEngine).CloseHydraulicEngine();
+			}
 		}
 
 		/// <summary>
@@ -1051,7 +1060,7 @@ namespace Syrofen.Water.Darwin.Scheduler.Engine
 			int index)
 		{
 			// Declared outside the try so the catch can use the hydraulic time reached when the
-			// engine failed; a failure later in the run gives a slightly better (lower) fitness
+			// engine failed; a failure later in the run gives a better (lower) fitness
 			// than an earlier one, so the GA can still tell failing schedules apart.
 			int t = 0;
 			try
@@ -1183,9 +1192,9 @@ namespace Syrofen.Water.Darwin.Scheduler.Engine
 			catch (EngineFatalErrorException)
 			{
 				// A fatal engine error makes this chromosome close to the worst possible fitness.
-				// Subtracting the elapsed time t means, for example, a failure at t = 3600 scores
-				// double.MaxValue - 3600, ranking it ahead of a failure at t = 0.
-				chromosome.Fitness = double.MaxValue - t;
+				// Dividing by one more than the elapsed time t means, for example, a failure at
+				// t = 3600 scores double.MaxValue / 3601, ranking it ahead of a failure at t = 0.
+				chromosome.Fitness = double.MaxValue / (t + 1.0);
 			}
 			finally
 			{
@@ -1235,9 +1244,9 @@ namespace Syrofen.Water.Darwin.Scheduler.Engine
 			}
 
 			// This is the pumping cost per unit volume, used to value tank volume change. For
-			// example, a cost of 500 over 10000 units gives 0.05. If no volume was pumped, the
-			// division by 0.0 yields NaN or infinity rather than throwing.
-			double averageObjectiveValuePerUnitVolume = objectiveValue / volumePumpedDivisor;
+			// example, a cost of 500 over 10000 units gives 0.05. If no volume was pumped, there is
+			// no cost per unit volume and the tanks' change is valued at 0.
+			double averageObjectiveValuePerUnitVolume = (volumePumpedDivisor != 0.0) ? objectiveValue / volumePumpedDivisor : 0.0;
 			// Each tank element must receive the average before its GetObjectiveValue is called.
 			for (i = ObjectiveElements.FirstTankObjectiveIndex; i < ObjectiveElements.Count; i++)
 			{
@@ -1405,15 +1414,20 @@ namespace Syrofen.Water.Darwin.Scheduler.Engine
 			((IPressureEngineReport)PressureEngineInterfaces.PressureEngine).
 				SetReport("MESSAGES NO");
 
+			if (m_configuredNumberOfTrials == 0)
+			{
+				m_configuredNumberOfTrials = ((IPressureEngineHydraulicOptions)PressureEngineInterfaces.PressureEngine).NumberOfTrials;
+			}
+
 			// Utility factor times our number of trials (4), at least 200.
 			int tempNumberOfTrials =
-				((IPressureEngineHydraulicOptions)PressureEngineInterfaces.PressureEngine).NumberOfTrials *
+				m_configuredNumberOfTrials *
 				4;
 
 			int hydraulicEngineTrials;
 			// The trial count is four times the configured value, with a floor of 200. For
 			// example, 40 gives 200 and 100 gives 400. The change is written back to the engine,
-			// so every call that prepares the engine multiplies it again.
+			// so a resumed run multiplies the configured value kept from the first preparation.
 			if (tempNumberOfTrials <= 200)
 			{
 				hydraulicEngineTrials = 200;

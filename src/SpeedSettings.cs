@@ -78,8 +78,9 @@ namespace Syrofen.Water.Darwin.Scheduler.Engine
 
 					// The step count is rounded up, so the actual step never exceeds the requested
 					// increment. For min 0.5, max 1.0 and increment 0.2, the count is 3, the step
-					// is about 0.1667, and the list is 0.5, 0.6667, 0.8333, 1.0.
-					double number = System.Math.Ceiling(calculatedRange / m_speedIncrement);
+					// is about 0.1667, and the list is 0.5, 0.6667, 0.8333, 1.0. No step keeps within
+					// a zero increment, so then only off (when allowed) and the maximum are listed.
+					double number = (m_speedIncrement > 0) ? System.Math.Ceiling(calculatedRange / m_speedIncrement) : 0;
 
 					double calculatedSpeedIncrement = calculatedRange / number;
 

@@ -67,11 +67,15 @@ namespace Syrofen.Water.Darwin.Scheduler.Engine.Tests
 			SchedulerEngineAdapter adapter = host.Load(modelPath, schedulerRunId);
 			SchedulerProblemDefinitionBase problem = adapter.SchedulerProblemDefinition;
 			Population allOn = null;
+			Population allOff = null;
 			host.StoppingHook = delegate
 			{
 				allOn = problem.GeneticAlgorithm.TopSolutions;
 				TestHost.SetAllGenes(allOn.Chromosomes[0], 1.0);
 				problem.EvaluatePopulation(allOn);
+				allOff = problem.GeneticAlgorithm.TopSolutions;
+				TestHost.SetAllGenes(allOff.Chromosomes[0], 0.0);
+				problem.EvaluatePopulation(allOff);
 			};
 
 			adapter.StartOptimization();
@@ -81,6 +85,8 @@ namespace Syrofen.Water.Darwin.Scheduler.Engine.Tests
 			Assert.True(host.Trials >= 50);
 			Assert.Equal(0.0, host.BestViolations.Last());
 			Assert.True(host.BestFitness < allOn.Chromosomes[0].Fitness);
+			// No pump runs and nothing is pumped: the tanks' change is still a number.
+			Assert.False(double.IsNaN(allOff.Chromosomes[0].Fitness));
 
 			string resultsFileName = TestHost.ResultsFileName(modelPath);
 			int[] header = ReadResultsHeader(resultsFileName);
@@ -133,13 +139,14 @@ namespace Syrofen.Water.Darwin.Scheduler.Engine.Tests
 				ReadResultsHeader(TestHost.ResultsFileName(modelPath))[2]);
 		}
 
-		/// <summary>J4: a run with two different mistakes does not load and names both.</summary>
+		/// <summary>J4: a run with three different mistakes does not load and names each; pump start constraints alone load.</summary>
 		[Fact]
-		public void RunWithTwoMistakesThrowsBothNotifications()
+		public void RunWithMistakesThrowsEachNotification()
 		{
 			string modelPath = TestHost.WriteModel(model =>
 			{
 				TestHost.Run(model, CostRunId)["RunPumpDecisionsCollection"][0]["RunPumpDecisionsCollection_Duration"] = 5000;
+				TestHost.Run(model, CostRunId)["RunPumpDecisionsCollection"][1]["RunPumpDecisionsCollection_SpeedIncrement"] = JsonNode.Parse("0.0");
 				model["SupportElements"]["SchedulerTankConstraint"][0]["SchedulerTankConstraint_MinimumLevelAllowed"] = 6.5;
 			}, true);
 
@@ -149,6 +156,17 @@ namespace Syrofen.Water.Darwin.Scheduler.Engine.Tests
 			List<MessageKeys> keys = exception.UserNotifications.Select(notification => notification.MessageKey).ToList();
 			Assert.Contains(MessageKeys.SchedulerInvalidPumpDecisionDuration, keys);
 			Assert.Contains(MessageKeys.SchedulerInvalidMinToMaxTankLevels, keys);
+			Assert.Contains(MessageKeys.SchedulerInvalidSpeedValueList, keys);
+
+			// Pump start constraints alone are constraints enough.
+			modelPath = TestHost.WriteModel(model =>
+			{
+				foreach (string constraint in new string[] { "Pressure", "Velocity", "Tank" })
+				{
+					model["SupportElements"]["Scheduler" + constraint + "Constraint"].AsArray().Clear();
+				}
+			}, true);
+			Assert.NotNull(new TestHost().Load(modelPath, CostRunId).SchedulerProblemDefinition);
 		}
 
 		/// <summary>J5: declining the oversized-problem question, or going on without representative results, cancels the load.</summary>
@@ -177,7 +195,14 @@ namespace Syrofen.Water.Darwin.Scheduler.Engine.Tests
 		[Fact]
 		public void SeedTakesTheRepresentativeSchedule()
 		{
-			string modelPath = TestHost.WriteModel(model => { }, true);
+			// VSPB-1 comes before PMP-3 in PS-1's pump list.
+			string modelPath = TestHost.WriteModel(model =>
+			{
+				JsonArray elements = model["PhysicalElements"].AsArray();
+				JsonNode battery = elements.First(element => (int)element["ID"] == 23);
+				elements.Remove(battery);
+				elements.Insert(0, battery);
+			}, true);
 			TestHost host = new TestHost();
 			SchedulerEngineAdapter adapter = host.Load(modelPath, CostRunId);
 			SchedulerProblemDefinitionBase problem = adapter.SchedulerProblemDefinition;
