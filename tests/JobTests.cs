@@ -145,8 +145,9 @@ namespace Syrofen.Water.Darwin.Scheduler.Engine.Tests
 		{
 			string modelPath = TestHost.WriteModel(model =>
 			{
-				TestHost.Run(model, CostRunId)["RunPumpDecisionsCollection"][0]["RunPumpDecisionsCollection_Duration"] = 5000;
-				TestHost.Run(model, CostRunId)["RunPumpDecisionsCollection"][1]["RunPumpDecisionsCollection_SpeedIncrement"] = JsonNode.Parse("0.0");
+				JsonNode pumpDecisions = TestHost.Run(model, CostRunId)["RunPumpDecisionsCollection"];
+				pumpDecisions[0]["RunPumpDecisionsCollection_Duration"] = 5000;
+				pumpDecisions[1]["RunPumpDecisionsCollection_SpeedIncrement"] = JsonNode.Parse("0.0");
 				model["SupportElements"]["SchedulerTankConstraint"][0]["SchedulerTankConstraint_MinimumLevelAllowed"] = 6.5;
 			}, true);
 
