@@ -155,9 +155,8 @@ namespace Syrofen.Water.Darwin.Scheduler.Engine
         /// </summary>
         public double GetPeakDemandChargePerDay(double peakDemand)
         {
-            double temporaryThing = Convert.ToDouble(m_billingPeriod);
-            double secondsPerDay = 24 * 60 * 60;
-            return m_peakDemandCharge * peakDemand / (temporaryThing / secondsPerDay);
+            double billingPeriodInDays = Convert.ToDouble(m_billingPeriod) / SchedulerConstants.SecondsPerDay;
+            return m_peakDemandCharge * peakDemand / billingPeriodInDays;
         }
 
         /// <summary>

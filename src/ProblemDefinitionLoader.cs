@@ -359,8 +359,8 @@ public partial class ProblemDefinitionLoader
 
         bool extendedPeriod = (TimeAnalysisType)NumericalEngineInput.GetCalculationOptionsValue(engineAlternativeType, "TimeAnalysisType") == TimeAnalysisType.ExtendedPeriod;
 
-        int duration = 60 * 60 * 24;
-        int hydraulicTimeStep = 60 * 60;
+        int duration = SchedulerConstants.SecondsPerDay;
+        int hydraulicTimeStep = SchedulerConstants.SecondsPerHour;
 
         if(!extendedPeriod)
         {

@@ -120,7 +120,7 @@ namespace Syrofen.Water.Darwin.Scheduler.Engine
         if (this.m_flows[t] > .01) totalEnergy = this.m_energies[t] * tStep * (1 / pumpEfficiencies[t]) * (1 / motorEfficiencies[t]) + totalEnergy;
       }
       // seconds / hr
-      return totalEnergy / 3600;
+      return totalEnergy / SchedulerConstants.SecondsPerHour;
     }
 
     //-------------------------------------------------------------------
@@ -143,7 +143,7 @@ namespace Syrofen.Water.Darwin.Scheduler.Engine
         }
       }
       // seconds / hr
-      return totalCost / 3600;
+      return totalCost / SchedulerConstants.SecondsPerHour;
     }
 
     //-------------------------------------------------------------------

@@ -74,11 +74,9 @@ namespace Syrofen.Water.Darwin.Scheduler.Engine
             m_pumpBadOperationPenaltyMultiplier = ReadDoubleValueFromConfigFile("Scheduler_PumpBadOperationPenaltyMultiplier", DEFAULT_PUMP_BAD_OPERATION_PENALTY_MULIPLIER);
             m_redundantPumpStartFitnessMultiplier = ReadDoubleValueFromConfigFile("Scheduler_RedundantPumpStartFitnessMultiplier", DEFAULT_REDUNDANT_PUMP_START_FITNESS_MULTIPLIER);
             m_redundantPumpStartFitnessExponent = ReadDoubleValueFromConfigFile("Scheduler_RedundantPumpStartFitnessExponent", DEFAULT_REDUNDANT_PUMP_START_FITNESS_EXPONENT);
-            // These literal defaults duplicate the DEFAULT_ constants below, so a change must be
-            // made in both places.
-            m_maximumPrimordialPopulationSize = ReadInt32ValueFromConfigFile("Scheduler_MaximumPrimordialPopulationSize", 5000);
-            m_parameterizedDecisionCountThreshold = ReadInt32ValueFromConfigFile("Scheduler_ParameterizedDecisionCountThreshold", 72);
-            m_parameterizedMaximumPumpStarts = ReadInt32ValueFromConfigFile("Scheduler_ParameterizedMaximumPumpStarts", 8);
+            m_maximumPrimordialPopulationSize = ReadInt32ValueFromConfigFile("Scheduler_MaximumPrimordialPopulationSize", DEFAULT_MAXIMUM_PRIMORDIAL_POPULATION_SIZE);
+            m_parameterizedDecisionCountThreshold = ReadInt32ValueFromConfigFile("Scheduler_ParameterizedDecisionCountThreshold", DEFAULT_PARAMETERIZED_DECISION_COUNT_THRESHOLD);
+            m_parameterizedMaximumPumpStarts = ReadInt32ValueFromConfigFile("Scheduler_ParameterizedMaximumPumpStarts", DEFAULT_PARAMETERIZED_DECISION_MAXIMUM_PUMP_STARTS);
         }
 
         private Double ReadDoubleValueFromConfigFile(string keyName, double defaultValue)

@@ -95,7 +95,7 @@ namespace Syrofen.Water.Darwin.Scheduler.Engine
       /// </summary>
       protected override void WriteProblemTypeSpecificSolutionHeaderInformation( System.IO.BinaryWriter binaryWriter )
       {
-         binaryWriter.Write( 1 );
+         binaryWriter.Write( (int)SchedulerRunType.MinimizeEnergyCost );
 
          double totalObjectiveValue = 0.0;
          for (int elementIndex = 0; elementIndex < ObjectiveElements.Count; elementIndex++)

@@ -81,7 +81,7 @@ namespace Syrofen.Water.Darwin.Scheduler.Engine
 		{
 			// Leading integer field of the problem-specific header; readers expect it before the
 			// energy value.
-			binaryWriter.Write(0);
+			binaryWriter.Write((int)SchedulerRunType.MinimizeEnergyUse);
 
 			double totalEnergy = 0;
 			// Sums every element's objective. With no elements the total written is 0.
