@@ -47,8 +47,7 @@ namespace Syrofen.Water.Darwin.Scheduler.Engine
         /// </summary>
         public virtual double GetViolationPenalty()
         {
-            double pen = PenaltyFactor;
-            return GetAverageAbsoluteViolation() * pen;
+            return GetAverageAbsoluteViolation() * PenaltyFactor;
         } // GetViolationPenalty
 
         public int ElementID

@@ -133,8 +133,6 @@ namespace Syrofen.Water.Darwin.Scheduler.Engine
             {
                 do
                 {
-                    double currentTime = this.CurrentTime;
-
                     result = this.m_energyPrices[this.m_currentIndex];
                     Next();
                 }

@@ -30,21 +30,11 @@ namespace Syrofen.Water.Darwin.Scheduler.Engine
 			Dictionary<int, int> decisionIndexMap;
 			if (pumpID == this.DecisionID)
 			{
-				if (m_hydraulicTimeToDecisionIndexMap == null)
-				{
-					m_hydraulicTimeToDecisionIndexMap = new Dictionary<int, int>();
-				}
-
-				decisionIndexMap = m_hydraulicTimeToDecisionIndexMap;
+				decisionIndexMap = HydraulicTimeToDecisionIndexMap;
 			}
 			else if( SecondaryPumpIDs.Contains(pumpID))
 			{
-				if (m_hydraulicTimeToSecondaryPumpDecisionIndexMap == null)
-				{
-					m_hydraulicTimeToSecondaryPumpDecisionIndexMap = new Dictionary<int, int>();
-				}
-
-				decisionIndexMap = m_hydraulicTimeToSecondaryPumpDecisionIndexMap;
+				decisionIndexMap = HydraulicTimeToSecondaryPumpDecisionIndexMap;
 			}
 			else
 			{
@@ -95,8 +85,8 @@ namespace Syrofen.Water.Darwin.Scheduler.Engine
 		{
 			if ((hydraulicTime >= 0) && (hydraulicTime <= Schedule.ScheduleDuration))
 			{
-				int hydraulicTimeDiv, hydraulicTimeMod;
-				hydraulicTimeDiv = System.Math.DivRem(hydraulicTime, Schedule.ScheduleInterval, out hydraulicTimeMod);
+				int hydraulicTimeMod;
+				System.Math.DivRem(hydraulicTime, Schedule.ScheduleInterval, out hydraulicTimeMod);
 
 				// For now, we just bail out if there isn't a clean mapping from this hydraulic time
 				// to a schedule interval.  This should only happen for parameterized decisions when
@@ -142,26 +132,14 @@ namespace Syrofen.Water.Darwin.Scheduler.Engine
 
 		protected override double GetValueToApplyForTime(int hydraulicTime, Chromosome chromosome)
 		{
-			if (m_hydraulicTimeToDecisionIndexMap == null)
-			{
-				m_hydraulicTimeToDecisionIndexMap = new Dictionary<int, int>();
-			}
-			Dictionary<int, int> decisionIndexMap = m_hydraulicTimeToDecisionIndexMap;
-
             // The secondary overload below rounds the same double through Convert.ToInt32, so the
             // -1.0 misalignment marker comes back as -1 there.
-            return Convert.ToDouble(GetValueToApplyForTime(hydraulicTime, chromosome, decisionIndexMap));
+            return GetValueToApplyForTime(hydraulicTime, chromosome, HydraulicTimeToDecisionIndexMap);
 		}
 
 		protected override int GetSecondaryPumpValueToApplyForTime(int hydraulicTime, Chromosome chromosome)
 		{
-			if (m_hydraulicTimeToSecondaryPumpDecisionIndexMap == null)
-			{
-				m_hydraulicTimeToSecondaryPumpDecisionIndexMap = new Dictionary<int, int>();
-			}
-			Dictionary<int, int> decisionIndexMap = m_hydraulicTimeToSecondaryPumpDecisionIndexMap;
-
-            return Convert.ToInt32(GetValueToApplyForTime(hydraulicTime, chromosome, decisionIndexMap));
+            return Convert.ToInt32(GetValueToApplyForTime(hydraulicTime, chromosome, HydraulicTimeToSecondaryPumpDecisionIndexMap));
 		}
 
 		protected int GetNumberOfDecisions()

@@ -93,8 +93,7 @@ namespace Syrofen.Water.Darwin.Scheduler.Engine
 				{
 					// To be more accurate we would probably have to check all standard
 					// pumps to make sure their lag percentages were zero.
-					int pumpID = this.PumpBatteryID;
-					this.SecondaryPumpIDs.Add(pumpID);
+					this.SecondaryPumpIDs.Add(this.PumpBatteryID);
 				}
 				for(int i = 0; i < this.LagPumpCount; ++i)
 				{

@@ -139,7 +139,7 @@ namespace Syrofen.Water.Darwin.Scheduler.Engine
                 int totalSteps = schedule.ScheduleDuration / schedule.ScheduleInterval + 1;
 
                 binaryWriter.Write(DecisionID);
-                binaryWriter.Write((int)totalSteps);
+                binaryWriter.Write(totalSteps);
                 binaryWriter.Write(DecisionLabel);
 
                 int time = 0;
@@ -272,7 +272,7 @@ namespace Syrofen.Water.Darwin.Scheduler.Engine
                 // Convert.ToInt32 rounds to the nearest integer, with halves going to the even
                 // value, so the shares can add up to a second or so more or less than the daily
                 // total.
-                durationFree[i] = Convert.ToInt32(startProportions[i] * (double)durationInSecondsPerDay);
+                durationFree[i] = Convert.ToInt32(startProportions[i] * durationInSecondsPerDay);
             }
 
             int[] duration = new int[startsPerDay];
@@ -429,12 +429,10 @@ namespace Syrofen.Water.Darwin.Scheduler.Engine
 
         int InitializeStartsPerDayDecision(DecisionGrouper decisionGrouper)
         {
-            double maxStarts = Convert.ToDouble(m_maximumPumpStarts);
-
             decisionGrouper.CreateGroup(StartsGroupName);
             // Starts can take any whole number from 0 up to the configured maximum. A value of
             // zero keeps the pump off all day.
-            return decisionGrouper.AddValueRangeDecision(StartsGroupName, 0.0, maxStarts, 1.0);
+            return decisionGrouper.AddValueRangeDecision(StartsGroupName, 0.0, m_maximumPumpStarts, 1.0);
         }
         
         int InitializeDurationPerDayDecision(DecisionGrouper decisionGrouper, double maximumDuration, double minimumDuration, double minimumInterval)

@@ -1016,8 +1016,6 @@ public partial class ProblemDefinitionLoader
 
     void EnsurePumpIsNotConstantPower(int pumpId, int domainElementTypeId)
     {
-        const PumpDefinitionTypeEnum ConstantPower = PumpDefinitionTypeEnum.ConstantPower;
-
         if (domainElementTypeId == StandardPumpElementTypeId)
         {
             object pumpDefinitionIdValue = NumericalEngineInput.GetDomainElementValue("Physical", "StandardPump", "Physical_PumpDefinitionID", pumpId);
@@ -1027,7 +1025,7 @@ public partial class ProblemDefinitionLoader
             {
                 if (NumericalEngineInput.IsValidElementID(ModelingElementType.Support, pumpDefinitionID))
                 {
-                    if ((PumpDefinitionTypeEnum)NumericalEngineInput.GetSupportElementValue("IdahoPumpDefinition", "PumpDefinitionType", pumpDefinitionID) == ConstantPower)
+                    if ((PumpDefinitionTypeEnum)NumericalEngineInput.GetSupportElementValue("IdahoPumpDefinition", "PumpDefinitionType", pumpDefinitionID) == PumpDefinitionTypeEnum.ConstantPower)
                     {
                         ValidationError(pumpId, MessageKeys.SchedulerInvalidConstantPowerPumpReference, (int)MessageKeys.SchedulerInvalidConstantPowerPumpReference);
                     }
@@ -1043,7 +1041,7 @@ public partial class ProblemDefinitionLoader
             {
                 if (NumericalEngineInput.IsValidElementID(ModelingElementType.Support, pumpDefinitionID))
                 {
-                    if ((PumpDefinitionTypeEnum)NumericalEngineInput.GetSupportElementValue("IdahoPumpDefinition", "PumpDefinitionType", pumpDefinitionID) == ConstantPower)
+                    if ((PumpDefinitionTypeEnum)NumericalEngineInput.GetSupportElementValue("IdahoPumpDefinition", "PumpDefinitionType", pumpDefinitionID) == PumpDefinitionTypeEnum.ConstantPower)
                     {
                         ValidationError(pumpId, MessageKeys.SchedulerInvalidConstantPowerPumpReference, (int)MessageKeys.SchedulerInvalidConstantPowerPumpReference);
                     }
@@ -1176,7 +1174,6 @@ public partial class ProblemDefinitionLoader
             if ((parentStudyID != null ? (int)parentStudyID : 0) == m_schedulerStudyId)
             {
                 object pipeIdReference = NumericalEngineInput.GetSupportElementValue("SchedulerVelocityConstraint", "SchedulerVelocityConstraint_PipeID", schedulerVelocityConstraintID);
-                int pipeInternalID = schedulerVelocityConstraintID;
                 if (pipeIdReference != null)
                 {
                     int pipeTypeId = (int)pipeIdReference;
@@ -1222,7 +1219,7 @@ public partial class ProblemDefinitionLoader
                     }
                     else
                     {
-                        ValidationError(pipeInternalID != 0 ? pipeInternalID : pipeTypeId, MessageKeys.SchedulerInvalidVelocityConstraintPipeReference, (int)MessageKeys.SchedulerInvalidVelocityConstraintPipeReference);
+                        ValidationError(schedulerVelocityConstraintID != 0 ? schedulerVelocityConstraintID : pipeTypeId, MessageKeys.SchedulerInvalidVelocityConstraintPipeReference, (int)MessageKeys.SchedulerInvalidVelocityConstraintPipeReference);
                     }
                 }
                 else
@@ -1336,7 +1333,6 @@ public partial class ProblemDefinitionLoader
             if ((parentStudyID != null ? (int)parentStudyID : 0) == m_schedulerStudyId)
             {
                 object tankIdReference = NumericalEngineInput.GetSupportElementValue("SchedulerTankConstraint", "SchedulerTankConstraint_TankID", schedulerTankConstraintID);
-                int tankInternalId = schedulerTankConstraintID;
                 if (tankIdReference != null)
                 {
                     int tankTypeId = (int)tankIdReference;
@@ -1457,7 +1453,7 @@ public partial class ProblemDefinitionLoader
                     }
                     else
                     {
-                        ValidationError(tankInternalId != 0 ? tankInternalId : tankTypeId, MessageKeys.SchedulerInvalidPumpStartConstraintPumpReference, (int)MessageKeys.SchedulerInvalidPumpStartConstraintPumpReference);
+                        ValidationError(schedulerTankConstraintID != 0 ? schedulerTankConstraintID : tankTypeId, MessageKeys.SchedulerInvalidPumpStartConstraintPumpReference, (int)MessageKeys.SchedulerInvalidPumpStartConstraintPumpReference);
                     }
                 }
                 else
@@ -1558,8 +1554,7 @@ public partial class ProblemDefinitionLoader
                     }
                     else
                     {
-                        int schedulerId = m_schedulerStudyId;
-                        ValidationError(schedulerId, MessageKeys.SchedulerDuplicatePumpObjectiveReference, (int)MessageKeys.SchedulerDuplicatePumpObjectiveReference);
+                        ValidationError(m_schedulerStudyId, MessageKeys.SchedulerDuplicatePumpObjectiveReference, (int)MessageKeys.SchedulerDuplicatePumpObjectiveReference);
                     }
 
                     int pumpDefinitionId = (int)NumericalEngineInput.GetDomainElementValue("Physical", "StandardPump", "Physical_PumpDefinitionID", pumpTypeId);
@@ -1649,8 +1644,7 @@ public partial class ProblemDefinitionLoader
                     }
                     else
                     {
-                        int schedulerId = m_schedulerStudyId;
-                        ValidationError(schedulerId, MessageKeys.SchedulerDuplicatePumpBatteryObjectiveReference, (int)MessageKeys.SchedulerDuplicatePumpBatteryObjectiveReference);
+                        ValidationError(m_schedulerStudyId, MessageKeys.SchedulerDuplicatePumpBatteryObjectiveReference, (int)MessageKeys.SchedulerDuplicatePumpBatteryObjectiveReference);
                     }
 
                     int pumpDefinitionId = (int)NumericalEngineInput.GetDomainElementValue("Physical", "VariableSpeedPumpBattery", "Physical_VspbDefinition", pumpBatteryTypeId);
@@ -1740,8 +1734,7 @@ public partial class ProblemDefinitionLoader
                     }
                     else
                     {
-                        int schedulerId = m_schedulerStudyId;
-                        ValidationError(schedulerId, MessageKeys.SchedulerDuplicateTankObjectiveReference, (int)MessageKeys.SchedulerDuplicateTankObjectiveReference);
+                        ValidationError(m_schedulerStudyId, MessageKeys.SchedulerDuplicateTankObjectiveReference, (int)MessageKeys.SchedulerDuplicateTankObjectiveReference);
                     }
 
                     int domainElementTypeId = NumericalEngineInput.GetDomainElementTypeID(tankTypeId);
@@ -1906,9 +1899,7 @@ public partial class ProblemDefinitionLoader
             }
         }
 
-        PatternValidationFailureType validResult = energyPricePattern.GetIsValid();
-
-        switch (validResult)
+        switch (energyPricePattern.GetIsValid())
         {
             case PatternValidationFailureType.NotEnoughPoints:
                 ValidationError(pricePatternID, MessageKeys.SchedulerPricingBoundsUnspecified, (int)MessageKeys.SchedulerPricingBoundsUnspecified);
@@ -2166,9 +2157,7 @@ public partial class ProblemDefinitionLoader
     {
         if (m_validationUserNotifications == null) m_validationUserNotifications = new System.Collections.Generic.List<IUserNotification>();
 
-        INumericalEngineInput numericalEngineInput = m_numericalEngineInput;
-
-        m_validationUserNotifications.Add(numericalEngineInput.CreateErrorUserNotification(ownerElementID, errorMessageKey, errorMessageKeyMapId)[0]);
+        m_validationUserNotifications.Add(m_numericalEngineInput.CreateErrorUserNotification(ownerElementID, errorMessageKey, errorMessageKeyMapId)[0]);
     }
 
     private bool IsValidElement(object referencedElement, ModelingElementType referencedElementType)

@@ -66,7 +66,7 @@ namespace Syrofen.Water.Darwin.Scheduler.Engine
                m_wasLagPumpRunningLastCheck[lagPumpIndex] = false;
             }
 
-            double actualValue = Convert.ToDouble( m_lagPumpCurrentPumpStarts[lagPumpIndex] );
+            double actualValue = m_lagPumpCurrentPumpStarts[lagPumpIndex];
             if (actualValue > MaximumPumpStarts )
             {
                double currentValue = actualValue - MaximumPumpStarts;

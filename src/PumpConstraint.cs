@@ -57,7 +57,7 @@ namespace Syrofen.Water.Darwin.Scheduler.Engine
 
          // The violation is cumulative, so once exceeded it stays. For example, with a maximum of
          // 2, the third start records 1 at that step and at every later step.
-         double actualValue = Convert.ToDouble( m_currentPumpStarts );
+         double actualValue = m_currentPumpStarts;
          double maximumValue = m_maximumPumpStarts;
          if (actualValue > maximumValue)
          {

@@ -38,8 +38,6 @@ namespace Syrofen.Water.Darwin.Scheduler.Engine
     public override void RecordObjectiveValueForHydraulicTime(int hydraulicTime)
     {
       int linkIndex;
-      double speed;
-      double energy;
       
       // The link is looked up by the element ID written in invariant culture, so the text key does
       // not depend on the machine's regional settings.
@@ -47,8 +45,7 @@ namespace Syrofen.Water.Darwin.Scheduler.Engine
       // Times and the per-step lists grow together, one entry each per call, so the integrators
       // can index them by the same step.
       this.Times.Add(hydraulicTime);
-      energy = this.PressureEngineLinks.PumpEnergy(linkIndex);
-      this.Energies.Add(energy);
+      this.Energies.Add(this.PressureEngineLinks.PumpEnergy(linkIndex));
 
       // A status of exactly zero is treated as off: speed and flow are recorded as zero, so the
       // step drops out of the energy sums, which skip flows of .01 or less.
@@ -60,8 +57,7 @@ namespace Syrofen.Water.Darwin.Scheduler.Engine
       else
       {
         // When the pump is on, the link setting is recorded as its relative speed.
-        speed = this.PressureEngineLinks.Setting(linkIndex);
-        this.RelativeSpeeds.Add(speed);
+        this.RelativeSpeeds.Add(this.PressureEngineLinks.Setting(linkIndex));
         this.Flows.Add(this.PressureEngineLinks.Flow(linkIndex));
       }
     }

@@ -154,8 +154,7 @@ namespace Syrofen.Water.Darwin.Scheduler.Engine
 
       for (int i = 0; i < this.Times.Count - 1; i++) 
       {
-        int t1 = i + 1;
-        int tStep = this.Times[t1] - this.Times[i];
+        int tStep = this.Times[i + 1] - this.Times[i];
         // Scales each flow by Module1.dx, the same factor used to scale flows before the
         // efficiency lookup.
         volumePumped = this.m_flows[i] * Module1.dx * tStep + volumePumped;
@@ -237,11 +236,9 @@ namespace Syrofen.Water.Darwin.Scheduler.Engine
         for (i = 0; i < this.m_flows.Count; i++) 
           flows[i] = flows[i] * Module1.dx;
 
-        double tempMaximumFlow = this.m_maximumFlow;
-        int tempPumpDefinitionID = this.m_pumpDefinitionID;
         // The fourth argument, 0, and the maximum flow are passed straight through to the
         // calculator.
-        this.EfficiencyCurveCalculator.ComputePumpCurveEfficiency(tempPumpDefinitionID, relativeSpeeds, flows, 0, tempMaximumFlow);
+        this.EfficiencyCurveCalculator.ComputePumpCurveEfficiency(this.PumpDefinitionID, relativeSpeeds, flows, 0, this.MaximumFlow);
         // Throws rather than returning efficiencies of 1, so a failed calculation cannot make the
         // energy figures look too small.
         if (!this.EfficiencyCurveCalculator.PumpCurveEfficiencyComputed) 

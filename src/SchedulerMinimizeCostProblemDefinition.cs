@@ -56,7 +56,7 @@ namespace Syrofen.Water.Darwin.Scheduler.Engine
       public void AddPumpObjectiveElement( int elementID, string elementLabel, IEfficiencyCurveCalculator efficiencyCurveCalculator, int pumpDefinitionID, double maximumFlow,
                                            MotorEfficiencyCurve motorEfficiencyCurve, EnergyPricePattern pricePattern )
       {
-         IPressureEngineLinks pressureEngineLinks = (IPressureEngineLinks)PressureEngineInterfaces.PressureEngine;
+         IPressureEngineLinks pressureEngineLinks = PressureEngineInterfaces.PressureEngineLinks;
 
          ObjectiveElements.Add( new PumpObjectiveElement( elementID, elementLabel, efficiencyCurveCalculator, pumpDefinitionID, maximumFlow,
                                                           motorEfficiencyCurve, pricePattern, pressureEngineLinks ) );
@@ -69,7 +69,7 @@ namespace Syrofen.Water.Darwin.Scheduler.Engine
       public void AddPumpBatteryObjectiveElement( int elementID, string elementLabel, IEfficiencyCurveCalculator efficiencyCurveCalculator, int pumpDefinitionID, double maximumFlow,
                                                   MotorEfficiencyCurve motorEfficiencyCurve, EnergyPricePattern pricePattern, int numberOfLagPumps )
       {
-         IPressureEngineLinks pressureEngineLinks = (IPressureEngineLinks)PressureEngineInterfaces.PressureEngine;
+         IPressureEngineLinks pressureEngineLinks = PressureEngineInterfaces.PressureEngineLinks;
 
          ObjectiveElements.Add( new PumpBatteryObjectiveElement( elementID, elementLabel, efficiencyCurveCalculator, pumpDefinitionID, maximumFlow,
                                                                  motorEfficiencyCurve, pricePattern, pressureEngineLinks, numberOfLagPumps ) );
@@ -80,7 +80,7 @@ namespace Syrofen.Water.Darwin.Scheduler.Engine
       /// </summary>
       public void AddTankObjectiveElement( int elementID, string elementLabel )
       {
-         IPressureEngineNodes pressureEngineNodes = (IPressureEngineNodes)PressureEngineInterfaces.PressureEngine;
+         IPressureEngineNodes pressureEngineNodes = PressureEngineInterfaces.PressureEngineNodes;
 
          ObjectiveElements.Add( new TankObjectiveElement( elementID, elementLabel, pressureEngineNodes, true ) );
       }

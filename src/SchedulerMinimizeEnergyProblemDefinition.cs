@@ -53,7 +53,7 @@ namespace Syrofen.Water.Darwin.Scheduler.Engine
 		{
 			// The engine is cast to its link view because pumps are links; a pressure engine
 			// without IPressureEngineLinks throws InvalidCastException here.
-			IPressureEngineLinks pressureEngineLinks = (IPressureEngineLinks)base.PressureEngineInterfaces.PressureEngine;
+			IPressureEngineLinks pressureEngineLinks = PressureEngineInterfaces.PressureEngineLinks;
 			
 			ObjectiveElements.Add(new PumpObjectiveElement(elementID, elementLabel, efficiencyCurveCalculator, pumpDefinitionID, maximumFlow, motorEfficiencyCurve, pressureEngineLinks));
 		}
@@ -62,7 +62,7 @@ namespace Syrofen.Water.Darwin.Scheduler.Engine
 			IEfficiencyCurveCalculator efficiencyCurveCalculator, int pumpDefinitionID, double maximumFlow,
 			MotorEfficiencyCurve motorEfficiencyCurve, int numberOfLagPumps)
 		{
-			IPressureEngineLinks pressureEngineLinks = (IPressureEngineLinks)base.PressureEngineInterfaces.PressureEngine;
+			IPressureEngineLinks pressureEngineLinks = PressureEngineInterfaces.PressureEngineLinks;
 			
 			ObjectiveElements.Add(new PumpBatteryObjectiveElement(elementID, elementLabel, efficiencyCurveCalculator, pumpDefinitionID, maximumFlow, motorEfficiencyCurve, pressureEngineLinks, numberOfLagPumps));
 		}
@@ -70,7 +70,7 @@ namespace Syrofen.Water.Darwin.Scheduler.Engine
 		public void AddTankObjectiveElement(int elementID, string elementLabel)
 		{
 			// Tanks are nodes, so the node view of the same engine is needed.
-			IPressureEngineNodes pressureEngineNodes = (IPressureEngineNodes)base.PressureEngineInterfaces.PressureEngine;
+			IPressureEngineNodes pressureEngineNodes = PressureEngineInterfaces.PressureEngineNodes;
 
 			// Tank elements also go into ObjectiveElements, so TankObjectiveElement must derive
 			// from EnergyObjectiveElementBase or the header write will throw.

@@ -208,7 +208,7 @@ namespace Syrofen.Water.Darwin.Scheduler.Engine
 					m_optimizationFeedBack.OnOptimizationStopped(optimizationCompletedReason);
 				}
 
-				((IPressureEngineHydraulics) m_pressureEngineInterfaceBroker.PressureEngine).CloseHydraulicEngine();
+				m_pressureEngineInterfaceBroker.PressureEngineHydraulics.CloseHydraulicEngine();
 			}
 		}
 
@@ -606,7 +606,7 @@ namespace Syrofen.Water.Darwin.Scheduler.Engine
 				// The decision must match on both its exact runtime type and its ID. A subclass of
 				// the requested type does not match.
 				if (Decisions[i].GetType() == type &&
-				    ((PumpDecisionBase) Decisions[i]).DecisionID == decisionID)
+				    Decisions[i].DecisionID == decisionID)
 				{
 					break;
 				}
@@ -1072,8 +1072,7 @@ namespace Syrofen.Water.Darwin.Scheduler.Engine
 
 				// The reporting and hydraulics are reset for every chromosome, so each evaluation
 				// starts the simulation again from time 0 with the same initial state.
-				PressureEngineInterfaces.PressureEngineReport.
-					SetBinaryOutputReportingOptions(
+				PressureEngineInterfaces.PressureEngineReport.SetBinaryOutputReportingOptions(
 					false,
 					false,
 					false);
@@ -1408,15 +1407,13 @@ namespace Syrofen.Water.Darwin.Scheduler.Engine
 		/// </summary>
 		private void PreparePressureEngineForRun()
 		{
-			((IPressureEngineHydraulics) PressureEngineInterfaces.PressureEngine).OpenHydraulicEngine();
-			((IPressureEngineReport)PressureEngineInterfaces.PressureEngine).
-				StatusReport(PressureEngineReportFlag.OFF);
-			((IPressureEngineReport)PressureEngineInterfaces.PressureEngine).
-				SetReport("MESSAGES NO");
+			PressureEngineInterfaces.PressureEngineHydraulics.OpenHydraulicEngine();
+			PressureEngineInterfaces.PressureEngineReport.StatusReport(PressureEngineReportFlag.OFF);
+			PressureEngineInterfaces.PressureEngineReport.SetReport("MESSAGES NO");
 
 			if (m_configuredNumberOfTrials == 0)
 			{
-				m_configuredNumberOfTrials = ((IPressureEngineHydraulicOptions)PressureEngineInterfaces.PressureEngine).NumberOfTrials;
+				m_configuredNumberOfTrials = PressureEngineInterfaces.PressureEngineHydraulicOptions.NumberOfTrials;
 			}
 
 			// Utility factor times our number of trials (4), at least 200.
@@ -1436,8 +1433,7 @@ namespace Syrofen.Water.Darwin.Scheduler.Engine
 			{
 				hydraulicEngineTrials = tempNumberOfTrials;
 			}
-			((IPressureEngineHydraulicOptions)PressureEngineInterfaces.PressureEngine).
-				NumberOfTrials = hydraulicEngineTrials;
+			PressureEngineInterfaces.PressureEngineHydraulicOptions.NumberOfTrials = hydraulicEngineTrials;
 		}
 		#endregion Core Fitness Evaluation Methods
 
@@ -1488,9 +1484,7 @@ namespace Syrofen.Water.Darwin.Scheduler.Engine
 				binaryWriter.Close();
 				binaryWriter = null;
 
-				string realFileName = m_resultsFileName;
-
-				File.Copy(tempFileName, realFileName, true);
+				File.Copy(tempFileName, m_resultsFileName, true);
 				File.Delete(tempFileName);
 			}
 			finally
@@ -1545,13 +1539,9 @@ namespace Syrofen.Water.Darwin.Scheduler.Engine
 
 			binaryWriter.Write(Constraints.CountForType(typeof(PressureConstraint)));
 			binaryWriter.Write(Constraints.CountForType(typeof(VelocityConstraint)));
-			{
-				ConstraintList tempConstraints = Constraints;
-
-				// Pump and battery constraints are counted together here.
-				binaryWriter.Write(Constraints.CountForType(typeof(PumpBatteryConstraint)) +
-					tempConstraints.CountForType(typeof(PumpConstraint)));
-			}
+			// Pump and battery constraints are counted together here.
+			binaryWriter.Write(Constraints.CountForType(typeof(PumpBatteryConstraint)) +
+				Constraints.CountForType(typeof(PumpConstraint)));
 
 			binaryWriter.Write(Constraints.CountForType(typeof(TankFinalLevelConstraint)));
 
@@ -1673,9 +1663,7 @@ namespace Syrofen.Water.Darwin.Scheduler.Engine
 
 			SaveResultsFileConstraints(binaryWriter, typeof(PressureConstraint));
 			SaveResultsFileConstraints(binaryWriter, typeof(VelocityConstraint));
-			{
-				SaveResultsFileConstraints(binaryWriter, typeof(PumpConstraint));
-			}
+			SaveResultsFileConstraints(binaryWriter, typeof(PumpConstraint));
 
 			SaveResultsFileConstraints(binaryWriter, typeof(TankFinalLevelConstraint));
 			SaveResultsFileConstraints(binaryWriter, typeof(TankConstraint));
@@ -2111,10 +2099,9 @@ namespace Syrofen.Water.Darwin.Scheduler.Engine
 		{
 			if (disposing)
 			{
-				IDisposable pressureEngineInterfaceBroker = m_pressureEngineInterfaceBroker;
-				if (pressureEngineInterfaceBroker != null)
+				if (m_pressureEngineInterfaceBroker != null)
 				{
-					pressureEngineInterfaceBroker.Dispose();
+					m_pressureEngineInterfaceBroker.Dispose();
 				}
 
 				// This clears the shared internal settings singleton, which affects any other user

@@ -60,8 +60,8 @@ namespace Syrofen.Water.Darwin.Scheduler.Engine
             binaryWriter.Write( ElementID );
             binaryWriter.Write( m_initialLevel );
             binaryWriter.Write( m_minimumFinalLevel );
-            binaryWriter.Write( Convert.ToDouble( ActualValues[ ActualValues.Count - 1 ] ) );
-            binaryWriter.Write( Convert.ToDouble( Violations[ Violations.Count - 1 ] ) );
+            binaryWriter.Write( ActualValues[ ActualValues.Count - 1 ] );
+            binaryWriter.Write( Violations[ Violations.Count - 1 ] );
             binaryWriter.Write( GetViolationPenalty() );
             binaryWriter.Write( ElementLabel );
          }
@@ -79,7 +79,7 @@ namespace Syrofen.Water.Darwin.Scheduler.Engine
          }            
          else
          {
-            return ( System.Math.Abs( Convert.ToDouble( Violations[ Violations.Count - 1 ] ) ) * PenaltyFactor );
+            return ( System.Math.Abs( Violations[ Violations.Count - 1 ] ) * PenaltyFactor );
          }
       }
 

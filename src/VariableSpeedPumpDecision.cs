@@ -41,8 +41,7 @@ namespace Syrofen.Water.Darwin.Scheduler.Engine
          {
             int hydraulicTime = GetHydraulicTimeForDecisionIndex( decisionIndex );
 
-            SpeedSettings speedSettings = m_speedSettings;
-            int speedDecisionIndex = GeneticAlgorithm.AddValueListDecision(speedSettings.SpeedValueList);
+            int speedDecisionIndex = GeneticAlgorithm.AddValueListDecision(m_speedSettings.SpeedValueList);
             HydraulicTimeToDecisionIndexMap.Add( hydraulicTime, speedDecisionIndex );
 
             if (SecondaryPumpIDs.Count > 0)
