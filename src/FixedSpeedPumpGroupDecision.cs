@@ -23,9 +23,9 @@ namespace Syrofen.Water.Darwin.Scheduler.Engine
 		public override void InitializeDecisions(DecisionGrouper decisionGrouper)
 		{
 			int numberOfDecisions = GetNumberOfDecisions();
-			for (int x = 0; x < numberOfDecisions; ++x)
+			for (int decisionIndex = 0; decisionIndex < numberOfDecisions; ++decisionIndex)
 			{
-				int hydraulicTime = GetHydraulicTimeForDecisionIndex( x );
+				int hydraulicTime = GetHydraulicTimeForDecisionIndex( decisionIndex );
 
 				// Pump is On/Off
 				int primaryDecisionIndex = this.GeneticAlgorithm.AddBooleanDecision();

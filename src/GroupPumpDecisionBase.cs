@@ -52,9 +52,9 @@ namespace Syrofen.Water.Darwin.Scheduler.Engine
 				for (int i = 0; i < numberOfDecisions; ++i)
 				{
 					int hydraulicTime = GetHydraulicTimeForDecisionIndex(i);
-                    double booleanPumpSetting = GetValueToApplyForTime(hydraulicTime, chromosome);
+                    double pumpValue = GetValueToApplyForTime(hydraulicTime, chromosome);
                     binaryWriter.Write(hydraulicTime);
-                    binaryWriter.Write(booleanPumpSetting);
+                    binaryWriter.Write(pumpValue);
 
 					int pumpSetting = 0;  // Just a default that gets used for the initial off status
 					if (this.SecondaryPumpIDs.Count > 0)
@@ -65,7 +65,7 @@ namespace Syrofen.Water.Darwin.Scheduler.Engine
 					// An off pump always writes 0 regardless of its secondary gene; an on pump
 					// writes its secondary value plus one, so that 0 always means off and an on
 					// pump is never written as 0.
-					if (booleanPumpSetting <= 0)
+					if (pumpValue <= 0)
 					{
 						pumpSetting = 0;
 					}
@@ -82,9 +82,9 @@ namespace Syrofen.Water.Darwin.Scheduler.Engine
 		private void InitializeSecondaryPumpIDs()
 		{
 			// Index 0 of the standard pumps is skipped; the rest become secondary choices.
-			for (int x = 1; x < this.StandardPumpIDs.Count; ++x)
+			for (int standardPumpIndex = 1; standardPumpIndex < this.StandardPumpIDs.Count; ++standardPumpIndex)
 			{
-				this.SecondaryPumpIDs.Add(StandardPumpIDs[x]);
+				this.SecondaryPumpIDs.Add(StandardPumpIDs[standardPumpIndex]);
 			}
 
 			if (this.HasPumpBattery)

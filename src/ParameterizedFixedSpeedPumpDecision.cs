@@ -151,16 +151,16 @@ namespace Syrofen.Water.Darwin.Scheduler.Engine
                     binaryWriter.Write(time);
                     binaryWriter.Write(scheduleValue);
                     
-                    int value = 0;
+                    int runningLagPumpCount = 0;
 
                     // Without lag pumps this skips the lag calculation, which would otherwise
                     // evaluate the lead again, and writes 0 directly.
                     if (SecondaryPumpIDs.Count > 0)
                     {
-                        value = GetSecondaryPumpValueToApplyForTime(time, chromosome);
+                        runningLagPumpCount = GetSecondaryPumpValueToApplyForTime(time, chromosome);
                     }
                         
-                    binaryWriter.Write(value);
+                    binaryWriter.Write(runningLagPumpCount);
 
                     time += Schedule.ScheduleInterval;
                 }
@@ -245,7 +245,7 @@ namespace Syrofen.Water.Darwin.Scheduler.Engine
                 durationPerStartFromProportion += Schedule.ScheduleInterval;
             }
 
-            double startFraction = 0.0;
+            double startPowerSum = 0.0;
             double[] startPowers = new double[startsPerDay];
 
             for (int i = 0; i < startsPerDay; ++i)
@@ -255,27 +255,27 @@ namespace Syrofen.Water.Darwin.Scheduler.Engine
                 // more, and zero splits it evenly. With 3 starts and exponent 1 the weights are 1,
                 // 2, 3, so the shares are 1/6, 2/6, 3/6.
                 startPowers[i] = System.Math.Pow((i + 1), splitExponent);
-                startFraction += startPowers[i];
+                startPowerSum += startPowers[i];
             }
 
             double[] startProportions = new double[startsPerDay];
 
             for (int i = 0; i < startsPerDay; ++i)
             {
-                startProportions[i] = startPowers[i] / startFraction;
+                startProportions[i] = startPowers[i] / startPowerSum;
             }
 
-            int[] durationFree = new int[startsPerDay];
+            int[] unroundedDurations = new int[startsPerDay];
 
             for (int i = 0; i < startsPerDay; ++i)
             {
                 // Convert.ToInt32 rounds to the nearest integer, with halves going to the even
                 // value, so the shares can add up to a second or so more or less than the daily
                 // total.
-                durationFree[i] = Convert.ToInt32(startProportions[i] * durationInSecondsPerDay);
+                unroundedDurations[i] = Convert.ToInt32(startProportions[i] * durationInSecondsPerDay);
             }
 
-            int[] duration = new int[startsPerDay];
+            int[] durations = new int[startsPerDay];
 
             for (int i = 0; i < startsPerDay; ++i)
             {
@@ -283,11 +283,11 @@ namespace Syrofen.Water.Darwin.Scheduler.Engine
                 // Each start's length is rounded to the nearest schedule interval, so the pump
                 // never switches state between steps. A share smaller than half an interval rounds
                 // to zero, and that start never turns the pump on.
-                duration[i] = (System.Math.DivRem(durationFree[i], Schedule.ScheduleInterval, out extraTime)) * Schedule.ScheduleInterval;
+                durations[i] = (System.Math.DivRem(unroundedDurations[i], Schedule.ScheduleInterval, out extraTime)) * Schedule.ScheduleInterval;
 
                 if (extraTime >= Schedule.ScheduleInterval / 2)
                 {
-                    duration[i] += Schedule.ScheduleInterval;
+                    durations[i] += Schedule.ScheduleInterval;
                 }
             }
 
@@ -296,13 +296,13 @@ namespace Syrofen.Water.Darwin.Scheduler.Engine
 
             for (int i = 1; i < startsPerDay; ++i)
             {
-                int durationSeparationFactor = (separationFactor - 1) * durationPerStartFromProportion;
+                int extraSeparationDuration = (separationFactor - 1) * durationPerStartFromProportion;
                 // The next start comes after the previous start's run time, then a rest equal to
                 // that run time, then (separationFactor - 1) extra even-share periods. A
                 // separation factor of 1 therefore gives exactly equal on and off times. Nothing
                 // caps the result, so later starts can fall past the end of the schedule and are
                 // never reached.
-                startTimes[i] = duration[i - 1] * 2 + startTimes[i - 1] + durationSeparationFactor;
+                startTimes[i] = durations[i - 1] * 2 + startTimes[i - 1] + extraSeparationDuration;
             }
 
             // Now find out if the current hydraulicTime falls in any of the periods.
@@ -310,7 +310,7 @@ namespace Syrofen.Water.Darwin.Scheduler.Engine
             for (int i = 0; i < startsPerDay; ++i)
             {
                 int currentStart = startTimes[i];
-                int finishTime = duration[i] + currentStart;
+                int finishTime = durations[i] + currentStart;
 
                 if (hydraulicTime >= currentStart && hydraulicTime < finishTime)
                 {

@@ -871,35 +871,35 @@ public partial class ProblemDefinitionLoader
     void LoadPumpStationDecisionCore(int pumpStationID, int pumpDefinitionID, string pumpStationLabel,
                                      HmIDCollection pumpIDs, int startTime, int duration, SpeedSettings speedSettings)
     {
-        int variableSpeedPumpID = 0;
-        bool isValidPumpStation = false;
+        int pumpBatteryID = 0;
+        bool hasPumpBattery = false;
         int numberOfLagPumps = 0;
         string pumpDefinitionLabel = string.Empty;
 
-        List<int> variableSpeedPumpIDs = new List<int>();
+        List<int> pumpBatteryIDs = new List<int>();
 
         for (int i = 0; i < pumpIDs.Count; ++i)
         {
             if (NumericalEngineInput.GetDomainElementTypeID(pumpIDs[i]) == VariableSpeedPumpBatteryElementTypeId)
             {
-                variableSpeedPumpID = pumpIDs[i];
+                pumpBatteryID = pumpIDs[i];
 
-                if (isValidPumpStation)
+                if (hasPumpBattery)
                 {
                     ValidationError(pumpStationID, MessageKeys.SchedulerMultipleValidPSPumpDecisions, 
                                     (int)MessageKeys.SchedulerMultipleValidPSPumpDecisions);
                 }
 
-                isValidPumpStation = true;
-                variableSpeedPumpIDs.Add(variableSpeedPumpID);
+                hasPumpBattery = true;
+                pumpBatteryIDs.Add(pumpBatteryID);
 
-                numberOfLagPumps = GetNumberOfLagPumpsFor(variableSpeedPumpID);
+                numberOfLagPumps = GetNumberOfLagPumpsFor(pumpBatteryID);
             }
         }
 
-        for (int i = 0; i < variableSpeedPumpIDs.Count; ++i)
+        for (int i = 0; i < pumpBatteryIDs.Count; ++i)
         {
-            pumpIDs.Remove(variableSpeedPumpIDs[i]);
+            pumpIDs.Remove(pumpBatteryIDs[i]);
         }
 
         pumpDefinitionLabel = GetSupportElementLabel(pumpDefinitionID, 0);
@@ -909,13 +909,13 @@ public partial class ProblemDefinitionLoader
         if (speedSettings == null)
         {
             ProblemDefinition.AddFixedSpeedPumpGroupDecision(pumpStationID, pumpDefinitionID, pumpStationDecisionLabel, 
-                                                             pumpIDs, isValidPumpStation, variableSpeedPumpID, 
+                                                             pumpIDs, hasPumpBattery, pumpBatteryID, 
                                                              numberOfLagPumps, startTime, duration);
         }
         else
         {
             ProblemDefinition.AddVariableSpeedPumpGroupDecision(pumpStationID, pumpDefinitionID, pumpStationDecisionLabel, 
-                                                                pumpIDs, isValidPumpStation, variableSpeedPumpID, numberOfLagPumps, 
+                                                                pumpIDs, hasPumpBattery, pumpBatteryID, numberOfLagPumps, 
                                                                 startTime, duration, speedSettings);
         }
     }
@@ -1077,9 +1077,9 @@ public partial class ProblemDefinitionLoader
         HmIDCollection schedulerPressureConstraintIDs = NumericalEngineInput.GetSupportElementIDs(ModelingElementType.Support, "SchedulerPressureConstraint");
 
         double studyMinimumPressure = GetDoubleValue("SchedulerStudy", "SchedulerStudy_MinimumPressure", m_schedulerStudyId, UnitIndex.Pressure);
-        double studyMinimumMaximumPressure = GetDoubleValue("SchedulerStudy", "SchedulerStudy_MaximumPressure", m_schedulerStudyId, UnitIndex.Pressure);
+        double studyMaximumPressure = GetDoubleValue("SchedulerStudy", "SchedulerStudy_MaximumPressure", m_schedulerStudyId, UnitIndex.Pressure);
 
-        if (studyMinimumPressure >= studyMinimumMaximumPressure)
+        if (studyMinimumPressure >= studyMaximumPressure)
         {
             ValidationError(SchedulerRunId, MessageKeys.SchedulerInvalidPressureBoundsNode, (int)MessageKeys.SchedulerInvalidPressureBoundsNode);
         }
@@ -1092,35 +1092,35 @@ public partial class ProblemDefinitionLoader
             if ((parentStudyID != null ? (int)parentStudyID : 0) == m_schedulerStudyId)
             {
                 object nodeIdReference = NumericalEngineInput.GetSupportElementValue("SchedulerPressureConstraint", "SchedulerPressureConstraint_NodeID", schedulerPressureConstraintID);
-                int nodeTypeId = ValidateReferencedElement(nodeIdReference, ModelingElementType.Physical, schedulerPressureConstraintID, 
+                int nodeId = ValidateReferencedElement(nodeIdReference, ModelingElementType.Physical, schedulerPressureConstraintID, 
                                                            MessageKeys.SchedulerInvalidPressureConstraintNodeReference,
                                                            (int)MessageKeys.SchedulerInvalidPressureConstraintNodeReference, 
                                                            MessageKeys.SchedulerUndefinedPressureConstraintNodeReference,
                                                            (int)MessageKeys.SchedulerUndefinedPressureConstraintNodeReference);
-                if (nodeTypeId != 0)
+                if (nodeId != 0)
                 {
                     if (m_loadedPressureConstraintElements == null)
                     {
                         m_loadedPressureConstraintElements = new  Dictionary<int, int>();
                     }
 
-                    if (!m_loadedPressureConstraintElements.ContainsKey(nodeTypeId))
+                    if (!m_loadedPressureConstraintElements.ContainsKey(nodeId))
                     {
                         if (m_loadedPressureConstraintElements == null)
                         {
                             m_loadedPressureConstraintElements = new  Dictionary<int, int>();
                         }
 
-                        m_loadedPressureConstraintElements.Add(nodeTypeId, 0);
+                        m_loadedPressureConstraintElements.Add(nodeId, 0);
                     }
                     else
                     {
                         ValidationError(m_schedulerStudyId, MessageKeys.SchedulerDuplicatePressureConstraintReference, (int)MessageKeys.SchedulerDuplicatePressureConstraintReference);
                     }
 
-                    int nodeDomainElementTypeId = NumericalEngineInput.GetDomainElementTypeID(nodeTypeId);
+                    int nodeDomainElementTypeId = NumericalEngineInput.GetDomainElementTypeID(nodeId);
 
-                    string nodeLabel = (string)NumericalEngineInput.GetModelingElementFieldValue("Label", ModelingElementType.Physical, nodeDomainElementTypeId, nodeTypeId);
+                    string nodeLabel = (string)NumericalEngineInput.GetModelingElementFieldValue("Label", ModelingElementType.Physical, nodeDomainElementTypeId, nodeId);
 
                     if (GetBooleanValue("SchedulerPressureConstraint", "SchedulerPressureConstraint_OverrideDefaults", schedulerPressureConstraintID))
                     {
@@ -1132,11 +1132,11 @@ public partial class ProblemDefinitionLoader
                             ValidationError(m_schedulerRunId, MessageKeys.SchedulerInvalidPressureBoundsConstraint, (int)MessageKeys.SchedulerInvalidPressureBoundsConstraint);
                         }
 
-                        ProblemDefinition.AddPressureConstraint(nodeTypeId, nodeLabel, minimumPressure, maximumPressure);
+                        ProblemDefinition.AddPressureConstraint(nodeId, nodeLabel, minimumPressure, maximumPressure);
                     }
                     else
                     {
-                        ProblemDefinition.AddPressureConstraint(nodeTypeId, nodeLabel, studyMinimumPressure, studyMinimumMaximumPressure);
+                        ProblemDefinition.AddPressureConstraint(nodeId, nodeLabel, studyMinimumPressure, studyMaximumPressure);
                     }
                 }
             }
@@ -1176,29 +1176,29 @@ public partial class ProblemDefinitionLoader
                 object pipeIdReference = NumericalEngineInput.GetSupportElementValue("SchedulerVelocityConstraint", "SchedulerVelocityConstraint_PipeID", schedulerVelocityConstraintID);
                 if (pipeIdReference != null)
                 {
-                    int pipeTypeId = (int)pipeIdReference;
+                    int pipeId = (int)pipeIdReference;
 
-                    if (NumericalEngineInput.IsValidElementID(ModelingElementType.Physical, pipeTypeId))
+                    if (NumericalEngineInput.IsValidElementID(ModelingElementType.Physical, pipeId))
                     {
-                        int pipeDomainElementTypeId = NumericalEngineInput.GetDomainElementTypeID(pipeTypeId);
+                        int pipeDomainElementTypeId = NumericalEngineInput.GetDomainElementTypeID(pipeId);
 
-                        string pipeLabel = (string)NumericalEngineInput.GetModelingElementFieldValue("Label", ModelingElementType.Physical, pipeDomainElementTypeId, pipeTypeId);
+                        string pipeLabel = (string)NumericalEngineInput.GetModelingElementFieldValue("Label", ModelingElementType.Physical, pipeDomainElementTypeId, pipeId);
 
-                        if(pipeTypeId != 0)
+                        if(pipeId != 0)
                         {
                             if (m_loadedVelocityConstraintElements == null)
                             {
                                 m_loadedVelocityConstraintElements = new  Dictionary<int, int>();
                             }
 
-                            if (!m_loadedVelocityConstraintElements.ContainsKey(pipeTypeId))
+                            if (!m_loadedVelocityConstraintElements.ContainsKey(pipeId))
                             {
                                 if (m_loadedVelocityConstraintElements == null)
                                 {
                                     m_loadedVelocityConstraintElements = new  Dictionary<int, int>();
                                 }
 
-                                m_loadedVelocityConstraintElements.Add(pipeTypeId, 0);
+                                m_loadedVelocityConstraintElements.Add(pipeId, 0);
                             }
                             else
                             {
@@ -1209,17 +1209,17 @@ public partial class ProblemDefinitionLoader
                             if (GetBooleanValue("SchedulerVelocityConstraint", "SchedulerVelocityConstraint_OverrideDefaults", schedulerVelocityConstraintID))
                             {
                                 double maximumVelocity = GetDoubleValueAboveZero("SchedulerVelocityConstraint", "SchedulerVelocityConstraint_MaximumVelocity", schedulerVelocityConstraintID, UnitIndex.Velocity, MessageKeys.SchedulerInvalidMaximumVelocity, (int)MessageKeys.SchedulerInvalidMaximumVelocity);
-                                ProblemDefinition.AddVelocityConstraint(pipeTypeId, pipeLabel, maximumVelocity);
+                                ProblemDefinition.AddVelocityConstraint(pipeId, pipeLabel, maximumVelocity);
                             }
                             else
                             {
-                                ProblemDefinition.AddVelocityConstraint(pipeTypeId, pipeLabel, studyMaximumVelocity);
+                                ProblemDefinition.AddVelocityConstraint(pipeId, pipeLabel, studyMaximumVelocity);
                             }
                         }
                     }
                     else
                     {
-                        ValidationError(schedulerVelocityConstraintID != 0 ? schedulerVelocityConstraintID : pipeTypeId, MessageKeys.SchedulerInvalidVelocityConstraintPipeReference, (int)MessageKeys.SchedulerInvalidVelocityConstraintPipeReference);
+                        ValidationError(schedulerVelocityConstraintID != 0 ? schedulerVelocityConstraintID : pipeId, MessageKeys.SchedulerInvalidVelocityConstraintPipeReference, (int)MessageKeys.SchedulerInvalidVelocityConstraintPipeReference);
                     }
                 }
                 else
@@ -1261,22 +1261,22 @@ public partial class ProblemDefinitionLoader
             if ((parentStudyID != null ? (int)parentStudyID : 0) == m_schedulerStudyId)
             {
                 object pumpIdReference = NumericalEngineInput.GetSupportElementValue("SchedulerPumpStartConstraint", "SchedulerPumpStartConstraint_PumpID", schedulerPumpStartConstraintID);
-                int pumpTypeId = ValidateReferencedElement(pumpIdReference, ModelingElementType.Physical, schedulerPumpStartConstraintID, MessageKeys.SchedulerInvalidPumpStartConstraintPumpReference, (int)MessageKeys.SchedulerInvalidPumpStartConstraintPumpReference, MessageKeys.SchedulerUndefinedPumpStartConstraintPumpReference, (int)MessageKeys.SchedulerUndefinedPumpStartConstraintPumpReference);
-                if(pumpTypeId != 0)
+                int pumpId = ValidateReferencedElement(pumpIdReference, ModelingElementType.Physical, schedulerPumpStartConstraintID, MessageKeys.SchedulerInvalidPumpStartConstraintPumpReference, (int)MessageKeys.SchedulerInvalidPumpStartConstraintPumpReference, MessageKeys.SchedulerUndefinedPumpStartConstraintPumpReference, (int)MessageKeys.SchedulerUndefinedPumpStartConstraintPumpReference);
+                if(pumpId != 0)
                 {
                     if (m_loadedPumpStartConstraintElements == null)
                     {
                         m_loadedPumpStartConstraintElements = new Dictionary<int, int>();
                     }
 
-                    if (!m_loadedPumpStartConstraintElements.ContainsKey(pumpTypeId))
+                    if (!m_loadedPumpStartConstraintElements.ContainsKey(pumpId))
                     {
                         if (m_loadedPumpStartConstraintElements == null)
                         {
                             m_loadedPumpStartConstraintElements = new Dictionary<int, int>();
                         }
 
-                        m_loadedPumpStartConstraintElements.Add(pumpTypeId, 0);
+                        m_loadedPumpStartConstraintElements.Add(pumpId, 0);
                     }
                     else
                     {
@@ -1285,22 +1285,22 @@ public partial class ProblemDefinitionLoader
 
                     int numberOfLagPumps = 0;
 
-                    int pumpDomainElementTypeId = NumericalEngineInput.GetDomainElementTypeID(pumpTypeId);
+                    int pumpDomainElementTypeId = NumericalEngineInput.GetDomainElementTypeID(pumpId);
                     if (pumpDomainElementTypeId == VariableSpeedPumpBatteryElementTypeId)
                     {
-                        numberOfLagPumps = GetNumberOfLagPumpsFor(pumpTypeId);
+                        numberOfLagPumps = GetNumberOfLagPumpsFor(pumpId);
                     }
 
-                    string pumpLabel = GetDomainElementLabel(pumpTypeId, pumpDomainElementTypeId);
+                    string pumpLabel = GetDomainElementLabel(pumpId, pumpDomainElementTypeId);
 
                     if (GetBooleanValue("SchedulerPumpStartConstraint", "SchedulerPumpStartConstraint_OverrideDefaults", schedulerPumpStartConstraintID))
                     {
                         int maximumPumpStarts = GetInt32Value("SchedulerPumpStartConstraint", "SchedulerPumpStartConstraint_MaximumPumpStarts", schedulerPumpStartConstraintID);
-                        ProblemDefinition.AddPumpConstraint(pumpTypeId, pumpLabel, maximumPumpStarts, numberOfLagPumps);
+                        ProblemDefinition.AddPumpConstraint(pumpId, pumpLabel, maximumPumpStarts, numberOfLagPumps);
                     }
                     else
                     {
-                        ProblemDefinition.AddPumpConstraint(pumpTypeId, pumpLabel, studyMaximumPumpStarts, numberOfLagPumps);
+                        ProblemDefinition.AddPumpConstraint(pumpId, pumpLabel, studyMaximumPumpStarts, numberOfLagPumps);
                     }
                 }
             }
@@ -1335,25 +1335,25 @@ public partial class ProblemDefinitionLoader
                 object tankIdReference = NumericalEngineInput.GetSupportElementValue("SchedulerTankConstraint", "SchedulerTankConstraint_TankID", schedulerTankConstraintID);
                 if (tankIdReference != null)
                 {
-                    int tankTypeId = (int)tankIdReference;
+                    int tankId = (int)tankIdReference;
 
-                    if (NumericalEngineInput.IsValidElementID(ModelingElementType.Physical, tankTypeId))
+                    if (NumericalEngineInput.IsValidElementID(ModelingElementType.Physical, tankId))
                     {
-                        if (tankTypeId != 0)
+                        if (tankId != 0)
                         {
                             if (m_loadedTankConstraintElements == null)
                             {
                                 m_loadedTankConstraintElements = new Dictionary<int, int>();
                             }
     
-                            if (!m_loadedTankConstraintElements.ContainsKey(tankTypeId))
+                            if (!m_loadedTankConstraintElements.ContainsKey(tankId))
                             {
                                 if (m_loadedTankConstraintElements == null)
                                 {
                                     m_loadedTankConstraintElements = new Dictionary<int, int>();
                                 }
 
-                                m_loadedTankConstraintElements.Add(tankTypeId, 0);
+                                m_loadedTankConstraintElements.Add(tankId, 0);
                             }
                             else
                             {
@@ -1362,11 +1362,11 @@ public partial class ProblemDefinitionLoader
                                                 (int)MessageKeys.SchedulerDuplicateTankConstraintReference);
                             }
 
-                            int tankDomainElementTypeId = NumericalEngineInput.GetDomainElementTypeID(tankTypeId);
+                            int tankDomainElementTypeId = NumericalEngineInput.GetDomainElementTypeID(tankId);
 
-                            string tankLabel = (string)NumericalEngineInput.GetModelingElementFieldValue("Label", ModelingElementType.Physical, tankDomainElementTypeId, tankTypeId);
+                            string tankLabel = (string)NumericalEngineInput.GetModelingElementFieldValue("Label", ModelingElementType.Physical, tankDomainElementTypeId, tankId);
 
-                            double studyMinimumDesiredLevelAtEnd = 
+                            double minimumDesiredLevelAtEnd = 
                                 GetDoubleValue("SchedulerTankConstraint", 
                                                "SchedulerTankConstraint_MinimumFinalLevel", 
                                                schedulerTankConstraintID, UnitIndex.Level);
@@ -1390,70 +1390,70 @@ public partial class ProblemDefinitionLoader
                             double tankMinLevel;
                             double tankInitialLevel;
 
-                            int operatingType =  (int)NumericalEngineInput.GetDomainElementValue("Physical", "IdahoTank", "OperatingRangeType", tankTypeId);
+                            int operatingType =  (int)NumericalEngineInput.GetDomainElementValue("Physical", "IdahoTank", "OperatingRangeType", tankId);
                             if (operatingType == ElevationOperatingRangeType)
                             {
-                                double tankMaxElevation = NumericalEngineInput.GetDomainElementValue("Physical", "IdahoTank", "Physical_TankMaximumElevation", tankTypeId, UnitIndex.Level);
-                                double tankBaseElevation = NumericalEngineInput.GetDomainElementValue("Physical", "IdahoTank", "Physical_TankBaseElevation", tankTypeId, UnitIndex.Level);
+                                double tankMaxElevation = NumericalEngineInput.GetDomainElementValue("Physical", "IdahoTank", "Physical_TankMaximumElevation", tankId, UnitIndex.Level);
+                                double tankBaseElevation = NumericalEngineInput.GetDomainElementValue("Physical", "IdahoTank", "Physical_TankBaseElevation", tankId, UnitIndex.Level);
 
                                 tankMaxLevel = tankMaxElevation - tankBaseElevation;
-                                tankMinLevel = NumericalEngineInput.GetDomainElementValue("Physical", "IdahoTank", "Physical_TankMinimumElevation", tankTypeId, UnitIndex.Level) - tankBaseElevation;
-                                tankInitialLevel = NumericalEngineInput.GetDomainElementValue("InitialSettings", "IdahoTank", "InitialSettings_TankInitialElevation", tankTypeId, UnitIndex.Level) - tankBaseElevation;
+                                tankMinLevel = NumericalEngineInput.GetDomainElementValue("Physical", "IdahoTank", "Physical_TankMinimumElevation", tankId, UnitIndex.Level) - tankBaseElevation;
+                                tankInitialLevel = NumericalEngineInput.GetDomainElementValue("InitialSettings", "IdahoTank", "InitialSettings_TankInitialElevation", tankId, UnitIndex.Level) - tankBaseElevation;
                             }
                             else
                             {
-                                tankMaxLevel = NumericalEngineInput.GetDomainElementValue("Physical", "IdahoTank", "Physical_TankMaximumLevel", tankTypeId, UnitIndex.Level);
-                                tankMinLevel = NumericalEngineInput.GetDomainElementValue("Physical", "IdahoTank", "Physical_TankMinimumLevel", tankTypeId, UnitIndex.Level);
-                                tankInitialLevel = NumericalEngineInput.GetDomainElementValue("InitialSettings", "IdahoTank", "InitialSettings_TankInitialLevel", tankTypeId, UnitIndex.Level);
+                                tankMaxLevel = NumericalEngineInput.GetDomainElementValue("Physical", "IdahoTank", "Physical_TankMaximumLevel", tankId, UnitIndex.Level);
+                                tankMinLevel = NumericalEngineInput.GetDomainElementValue("Physical", "IdahoTank", "Physical_TankMinimumLevel", tankId, UnitIndex.Level);
+                                tankInitialLevel = NumericalEngineInput.GetDomainElementValue("InitialSettings", "IdahoTank", "InitialSettings_TankInitialLevel", tankId, UnitIndex.Level);
                             }
 
                             if (useInitialLevel)
                             {
-                                studyMinimumDesiredLevelAtEnd = tankInitialLevel;
+                                minimumDesiredLevelAtEnd = tankInitialLevel;
                             }                            
                             
-                            if (maximumTankLevelDuringOptimization < studyMinimumDesiredLevelAtEnd)
+                            if (maximumTankLevelDuringOptimization < minimumDesiredLevelAtEnd)
                             {
-                                ValidationError(tankTypeId, MessageKeys.SchedulerInvalidMaxTankLevelBelowMinDesiredTankLevel, (int)MessageKeys.SchedulerInvalidMaxTankLevelBelowMinDesiredTankLevel);
+                                ValidationError(tankId, MessageKeys.SchedulerInvalidMaxTankLevelBelowMinDesiredTankLevel, (int)MessageKeys.SchedulerInvalidMaxTankLevelBelowMinDesiredTankLevel);
                             }
 
                             if (tankInitialLevel < minimumTankLevelDuringOptimization)
                             {
-                                ValidationError(tankTypeId, MessageKeys.SchedulerInvalidInitialTankLevelBelowMinAllowableTankLevel, (int)MessageKeys.SchedulerInvalidInitialTankLevelBelowMinAllowableTankLevel);
+                                ValidationError(tankId, MessageKeys.SchedulerInvalidInitialTankLevelBelowMinAllowableTankLevel, (int)MessageKeys.SchedulerInvalidInitialTankLevelBelowMinAllowableTankLevel);
                             }
 
                             if (tankInitialLevel > maximumTankLevelDuringOptimization)
                             {
-                                ValidationError(tankTypeId, MessageKeys.SchedulerInvalidInitialTankLevelAboveMaxAllowableTankLevel, (int)MessageKeys.SchedulerInvalidInitialTankLevelAboveMaxAllowableTankLevel);
+                                ValidationError(tankId, MessageKeys.SchedulerInvalidInitialTankLevelAboveMaxAllowableTankLevel, (int)MessageKeys.SchedulerInvalidInitialTankLevelAboveMaxAllowableTankLevel);
                             }
 
-                            if (studyMinimumDesiredLevelAtEnd < tankMinLevel || studyMinimumDesiredLevelAtEnd > tankMaxLevel)
+                            if (minimumDesiredLevelAtEnd < tankMinLevel || minimumDesiredLevelAtEnd > tankMaxLevel)
                             {
-                                ValidationError(tankTypeId, MessageKeys.SchedulerInvalidTankLevelsAtEnd, (int)MessageKeys.SchedulerInvalidTankLevelsAtEnd);
+                                ValidationError(tankId, MessageKeys.SchedulerInvalidTankLevelsAtEnd, (int)MessageKeys.SchedulerInvalidTankLevelsAtEnd);
                             }
 
                             if (minimumTankLevelDuringOptimization < tankMinLevel)
                             {
-                                ValidationError(tankTypeId, MessageKeys.SchedulerInvalidMinTankLevelBelowActualMinTankLevel, (int)MessageKeys.SchedulerInvalidMinTankLevelBelowActualMinTankLevel);
+                                ValidationError(tankId, MessageKeys.SchedulerInvalidMinTankLevelBelowActualMinTankLevel, (int)MessageKeys.SchedulerInvalidMinTankLevelBelowActualMinTankLevel);
                             }
 
                             if (maximumTankLevelDuringOptimization > tankMaxLevel)
                             {
-                                ValidationError(tankTypeId, MessageKeys.SchedulerInvalidMaxTankLevelAboveActualMaxTankLevel, (int)MessageKeys.SchedulerInvalidMaxTankLevelAboveActualMaxTankLevel);
+                                ValidationError(tankId, MessageKeys.SchedulerInvalidMaxTankLevelAboveActualMaxTankLevel, (int)MessageKeys.SchedulerInvalidMaxTankLevelAboveActualMaxTankLevel);
                             }
 
                             if (minimumTankLevelDuringOptimization >= maximumTankLevelDuringOptimization)
                             {
-                                ValidationError(tankTypeId, MessageKeys.SchedulerInvalidMinToMaxTankLevels, (int)MessageKeys.SchedulerInvalidMinToMaxTankLevels);
+                                ValidationError(tankId, MessageKeys.SchedulerInvalidMinToMaxTankLevels, (int)MessageKeys.SchedulerInvalidMinToMaxTankLevels);
                             }
 
-                            ProblemDefinition.AddTankConstraint(tankTypeId, tankLabel, studyMinimumDesiredLevelAtEnd, 
+                            ProblemDefinition.AddTankConstraint(tankId, tankLabel, minimumDesiredLevelAtEnd, 
                                                                 minimumTankLevelDuringOptimization, maximumTankLevelDuringOptimization);
                         }
                     }
                     else
                     {
-                        ValidationError(schedulerTankConstraintID != 0 ? schedulerTankConstraintID : tankTypeId, MessageKeys.SchedulerInvalidPumpStartConstraintPumpReference, (int)MessageKeys.SchedulerInvalidPumpStartConstraintPumpReference);
+                        ValidationError(schedulerTankConstraintID != 0 ? schedulerTankConstraintID : tankId, MessageKeys.SchedulerInvalidPumpStartConstraintPumpReference, (int)MessageKeys.SchedulerInvalidPumpStartConstraintPumpReference);
                     }
                 }
                 else
@@ -1539,25 +1539,25 @@ public partial class ProblemDefinitionLoader
                 && m_objectiveElementIncludeInCalculationMap[schedulerPumpObjectiveID] == true)
             {
                 object pumpIdReference = NumericalEngineInput.GetSupportElementValue("SchedulerPumpObjective", "SchedulerPumpObjective_PumpID", schedulerPumpObjectiveID);
-                int pumpTypeId = ValidateReferencedElement(pumpIdReference, ModelingElementType.Physical, schedulerPumpObjectiveID, MessageKeys.SchedulerInvalidPumpObjectivePumpReference, (int)MessageKeys.SchedulerInvalidPumpObjectivePumpReference, MessageKeys.SchedulerUndefinedPumpObjectivePumpReference, (int)MessageKeys.SchedulerUndefinedPumpObjectivePumpReference);
+                int pumpId = ValidateReferencedElement(pumpIdReference, ModelingElementType.Physical, schedulerPumpObjectiveID, MessageKeys.SchedulerInvalidPumpObjectivePumpReference, (int)MessageKeys.SchedulerInvalidPumpObjectivePumpReference, MessageKeys.SchedulerUndefinedPumpObjectivePumpReference, (int)MessageKeys.SchedulerUndefinedPumpObjectivePumpReference);
 
-                if (pumpTypeId != 0)
+                if (pumpId != 0)
                 {
                     if (m_loadedPumpObjectiveElements == null)
                     {
                         m_loadedPumpObjectiveElements = new Dictionary<int, int>();
                     }
 
-                    if (!m_loadedPumpObjectiveElements.ContainsKey(pumpTypeId))
+                    if (!m_loadedPumpObjectiveElements.ContainsKey(pumpId))
                     {
-                        LoadedPumpObjectiveElements.Add(pumpTypeId, 0);
+                        LoadedPumpObjectiveElements.Add(pumpId, 0);
                     }
                     else
                     {
                         ValidationError(m_schedulerStudyId, MessageKeys.SchedulerDuplicatePumpObjectiveReference, (int)MessageKeys.SchedulerDuplicatePumpObjectiveReference);
                     }
 
-                    int pumpDefinitionId = (int)NumericalEngineInput.GetDomainElementValue("Physical", "StandardPump", "Physical_PumpDefinitionID", pumpTypeId);
+                    int pumpDefinitionId = (int)NumericalEngineInput.GetDomainElementValue("Physical", "StandardPump", "Physical_PumpDefinitionID", pumpId);
                     
                     double motorMaxFlow = 0.0;
 
@@ -1565,12 +1565,12 @@ public partial class ProblemDefinitionLoader
 
                     MotorEfficiencyCurve motorEfficiencyCurve = NewValidatedMotorEfficiencyCurve(pumpDefinitionId);
 
-                    int domainElementTypeId = NumericalEngineInput.GetDomainElementTypeID(pumpTypeId);
-                    string pumpLabel = GetDomainElementLabel(pumpTypeId, domainElementTypeId);
+                    int domainElementTypeId = NumericalEngineInput.GetDomainElementTypeID(pumpId);
+                    string pumpLabel = GetDomainElementLabel(pumpId, domainElementTypeId);
 
                     if (ProblemDefinition.GetType() == typeof(SchedulerMinimizeEnergyProblemDefinition))
                     {
-                        ((SchedulerMinimizeEnergyProblemDefinition)ProblemDefinition).AddPumpObjectiveElement(pumpTypeId, 
+                        ((SchedulerMinimizeEnergyProblemDefinition)ProblemDefinition).AddPumpObjectiveElement(pumpId, 
                                                                                                               pumpLabel, 
                                                                                                               efficiencyCalculator,
                                                                                                               pumpDefinitionId, 
@@ -1582,7 +1582,7 @@ public partial class ProblemDefinitionLoader
                         object energyPricingIdReference = NumericalEngineInput.GetSupportElementValue("SchedulerPumpObjective", "SchedulerPumpObjective_EnergyPricingID", schedulerPumpObjectiveID);
 
                         int energyPricingId = ValidateReferencedElement(energyPricingIdReference, 
-                                                                        ModelingElementType.Support, pumpTypeId, 
+                                                                        ModelingElementType.Support, pumpId, 
                                                                         MessageKeys.SchedulerInvalidPumpEnergyPricingReference, 
                                                                         (int)MessageKeys.SchedulerInvalidPumpEnergyPricingReference, 
                                                                         MessageKeys.SchedulerUndefinedPumpEnergyPricingReference, 
@@ -1592,7 +1592,7 @@ public partial class ProblemDefinitionLoader
                         {
                             EnergyPricePattern energyPricePattern = NewValidatedEnergyPricePattern(energyPricingId);
 
-                            ((SchedulerMinimizeCostProblemDefinition)ProblemDefinition).AddPumpObjectiveElement(pumpTypeId, 
+                            ((SchedulerMinimizeCostProblemDefinition)ProblemDefinition).AddPumpObjectiveElement(pumpId, 
                                                                                                                 pumpLabel, 
                                                                                                                 efficiencyCalculator, 
                                                                                                                 pumpDefinitionId, 
@@ -1629,25 +1629,25 @@ public partial class ProblemDefinitionLoader
             if ((parentStudyID != null ? (int)parentStudyID : 0) == m_schedulerStudyId && m_objectiveElementIncludeInCalculationMap.ContainsKey(schedulerPumpBatteryObjectiveID) && m_objectiveElementIncludeInCalculationMap[schedulerPumpBatteryObjectiveID] == true)
             {
                 object pumpIdReference = NumericalEngineInput.GetSupportElementValue("SchedulerPumpBatteryObjective", "SchedulerPumpBatteryObjective_PumpBatteryID", schedulerPumpBatteryObjectiveID);
-                int pumpBatteryTypeId = ValidateReferencedElement(pumpIdReference, ModelingElementType.Physical, schedulerPumpBatteryObjectiveID, MessageKeys.SchedulerInvalidPumpBatteryObjectiveReference, (int)MessageKeys.SchedulerInvalidPumpBatteryObjectiveReference, MessageKeys.SchedulerUndefinedPumpBatteryObjectiveReference, (int)MessageKeys.SchedulerUndefinedPumpBatteryObjectiveReference);
+                int pumpBatteryId = ValidateReferencedElement(pumpIdReference, ModelingElementType.Physical, schedulerPumpBatteryObjectiveID, MessageKeys.SchedulerInvalidPumpBatteryObjectiveReference, (int)MessageKeys.SchedulerInvalidPumpBatteryObjectiveReference, MessageKeys.SchedulerUndefinedPumpBatteryObjectiveReference, (int)MessageKeys.SchedulerUndefinedPumpBatteryObjectiveReference);
 
-                if (pumpBatteryTypeId != 0)
+                if (pumpBatteryId != 0)
                 {
                     if (m_loadedPumpBatteryObjectiveElements == null)
                     {
                         m_loadedPumpBatteryObjectiveElements = new System.Collections.Generic.Dictionary<int, int>();
                     }
 
-                    if (!m_loadedPumpBatteryObjectiveElements.ContainsKey(pumpBatteryTypeId))
+                    if (!m_loadedPumpBatteryObjectiveElements.ContainsKey(pumpBatteryId))
                     {
-                        LoadedPumpBatteryObjectiveElements.Add(pumpBatteryTypeId, 0);
+                        LoadedPumpBatteryObjectiveElements.Add(pumpBatteryId, 0);
                     }
                     else
                     {
                         ValidationError(m_schedulerStudyId, MessageKeys.SchedulerDuplicatePumpBatteryObjectiveReference, (int)MessageKeys.SchedulerDuplicatePumpBatteryObjectiveReference);
                     }
 
-                    int pumpDefinitionId = (int)NumericalEngineInput.GetDomainElementValue("Physical", "VariableSpeedPumpBattery", "Physical_VspbDefinition", pumpBatteryTypeId);
+                    int pumpDefinitionId = (int)NumericalEngineInput.GetDomainElementValue("Physical", "VariableSpeedPumpBattery", "Physical_VspbDefinition", pumpBatteryId);
 
                     double motorMaxFlow = 0.0;
 
@@ -1655,14 +1655,14 @@ public partial class ProblemDefinitionLoader
 
                     MotorEfficiencyCurve motorEfficiencyCurve = NewValidatedMotorEfficiencyCurve(pumpDefinitionId);
 
-                    int lagPumps = GetNumberOfLagPumpsFor(pumpBatteryTypeId);
-                    int domainElementTypeId = NumericalEngineInput.GetDomainElementTypeID(pumpBatteryTypeId);
+                    int lagPumps = GetNumberOfLagPumpsFor(pumpBatteryId);
+                    int domainElementTypeId = NumericalEngineInput.GetDomainElementTypeID(pumpBatteryId);
                     
-                    string pumpLabel = GetDomainElementLabel(pumpBatteryTypeId, domainElementTypeId);
+                    string pumpLabel = GetDomainElementLabel(pumpBatteryId, domainElementTypeId);
 
                     if (ProblemDefinition.GetType() == typeof(SchedulerMinimizeEnergyProblemDefinition))
                     {
-                        ((SchedulerMinimizeEnergyProblemDefinition)ProblemDefinition).AddPumpBatteryObjectiveElement(pumpBatteryTypeId, 
+                        ((SchedulerMinimizeEnergyProblemDefinition)ProblemDefinition).AddPumpBatteryObjectiveElement(pumpBatteryId, 
                                                                                                                      pumpLabel, 
                                                                                                                      efficiencyCalculator, 
                                                                                                                      pumpDefinitionId, 
@@ -1676,12 +1676,12 @@ public partial class ProblemDefinitionLoader
                                                                                                     "SchedulerPumpBatteryObjective_EnergyPricingID", 
                                                                                                     schedulerPumpBatteryObjectiveID);
 
-                        int energyPricingID = ValidateReferencedElement(energyPricingIDReference, ModelingElementType.Support, pumpBatteryTypeId, MessageKeys.SchedulerInvalidPumpBatteryEnergyPricingReference, (int)MessageKeys.SchedulerInvalidPumpBatteryEnergyPricingReference, MessageKeys.SchedulerUndefinedPumpBatteryEnergyPricingReference, (int)MessageKeys.SchedulerUndefinedPumpBatteryEnergyPricingReference);
+                        int energyPricingID = ValidateReferencedElement(energyPricingIDReference, ModelingElementType.Support, pumpBatteryId, MessageKeys.SchedulerInvalidPumpBatteryEnergyPricingReference, (int)MessageKeys.SchedulerInvalidPumpBatteryEnergyPricingReference, MessageKeys.SchedulerUndefinedPumpBatteryEnergyPricingReference, (int)MessageKeys.SchedulerUndefinedPumpBatteryEnergyPricingReference);
 
                         if (energyPricingID != 0)
                         {
                             EnergyPricePattern energyPricePattern = NewValidatedEnergyPricePattern(energyPricingID);
-                            ((SchedulerMinimizeCostProblemDefinition)ProblemDefinition).AddPumpBatteryObjectiveElement(pumpBatteryTypeId,
+                            ((SchedulerMinimizeCostProblemDefinition)ProblemDefinition).AddPumpBatteryObjectiveElement(pumpBatteryId,
                                                                                                                        pumpLabel,
                                                                                                                        efficiencyCalculator,
                                                                                                                        pumpDefinitionId,
@@ -1719,34 +1719,34 @@ public partial class ProblemDefinitionLoader
             if ((parentStudyID != null ? (int)parentStudyID : 0) == m_schedulerStudyId && m_objectiveElementIncludeInCalculationMap.ContainsKey(schedulerTankObjectiveID) && m_objectiveElementIncludeInCalculationMap[schedulerTankObjectiveID] == true)
             {
                 object tankIdReference = NumericalEngineInput.GetSupportElementValue("SchedulerTankObjective", "SchedulerTankObjective_TankID", schedulerTankObjectiveID);
-                int tankTypeId = ValidateReferencedElement(tankIdReference, ModelingElementType.Physical, schedulerTankObjectiveID, MessageKeys.SchedulerInvalidTankObjectiveReference, (int)MessageKeys.SchedulerInvalidTankObjectiveReference, MessageKeys.SchedulerUndefinedTankObjectiveReference, (int)MessageKeys.SchedulerUndefinedTankObjectiveReference);
+                int tankId = ValidateReferencedElement(tankIdReference, ModelingElementType.Physical, schedulerTankObjectiveID, MessageKeys.SchedulerInvalidTankObjectiveReference, (int)MessageKeys.SchedulerInvalidTankObjectiveReference, MessageKeys.SchedulerUndefinedTankObjectiveReference, (int)MessageKeys.SchedulerUndefinedTankObjectiveReference);
 
-                if (tankTypeId != 0)
+                if (tankId != 0)
                 {
                     if (m_loadedTankObjectiveElements == null)
                     {
                         m_loadedTankObjectiveElements = new Dictionary<int, int>();
                     }
 
-                    if (!m_loadedTankObjectiveElements.ContainsKey(tankTypeId))
+                    if (!m_loadedTankObjectiveElements.ContainsKey(tankId))
                     {
-                        LoadedTankObjectiveElements.Add(tankTypeId, 0);
+                        LoadedTankObjectiveElements.Add(tankId, 0);
                     }
                     else
                     {
                         ValidationError(m_schedulerStudyId, MessageKeys.SchedulerDuplicateTankObjectiveReference, (int)MessageKeys.SchedulerDuplicateTankObjectiveReference);
                     }
 
-                    int domainElementTypeId = NumericalEngineInput.GetDomainElementTypeID(tankTypeId);
-                    string tankLabel = GetDomainElementLabel(tankTypeId, domainElementTypeId);
+                    int domainElementTypeId = NumericalEngineInput.GetDomainElementTypeID(tankId);
+                    string tankLabel = GetDomainElementLabel(tankId, domainElementTypeId);
                     
                     if (ProblemDefinition.GetType() == typeof(SchedulerMinimizeEnergyProblemDefinition))
                     {
-                        ((SchedulerMinimizeEnergyProblemDefinition)ProblemDefinition).AddTankObjectiveElement(tankTypeId, tankLabel);
+                        ((SchedulerMinimizeEnergyProblemDefinition)ProblemDefinition).AddTankObjectiveElement(tankId, tankLabel);
                     }
                     else if (ProblemDefinition.GetType() == typeof(SchedulerMinimizeCostProblemDefinition))
                     {
-                        ((SchedulerMinimizeCostProblemDefinition)ProblemDefinition).AddTankObjectiveElement(tankTypeId, tankLabel);
+                        ((SchedulerMinimizeCostProblemDefinition)ProblemDefinition).AddTankObjectiveElement(tankId, tankLabel);
                     }
                     else
                     {
@@ -2173,17 +2173,17 @@ public partial class ProblemDefinitionLoader
 
     private int ValidateReferencedElement(object referencedElement, ModelingElementType referencedElementType, int ownerElementID, MessageKeys invalidMessageKey, int invalidMessageKeyMapId, MessageKeys undefinedMessageKey, int undefinedMessageKeyMapId)
     {
-        int referenceElementTypeId = 0;
+        int referencedElementId = 0;
         if (referencedElement != null)
         {
-            referenceElementTypeId = (int)referencedElement;
+            referencedElementId = (int)referencedElement;
 
-            if (!NumericalEngineInput.IsValidElementID(referencedElementType, referenceElementTypeId))
+            if (!NumericalEngineInput.IsValidElementID(referencedElementType, referencedElementId))
             {
-                ownerElementID = ownerElementID != 0 ? ownerElementID : referenceElementTypeId;
+                ownerElementID = ownerElementID != 0 ? ownerElementID : referencedElementId;
 
                 ValidationError(ownerElementID, invalidMessageKey, invalidMessageKeyMapId);
-                referenceElementTypeId = 0;
+                referencedElementId = 0;
             }
         }
         else
@@ -2191,7 +2191,7 @@ public partial class ProblemDefinitionLoader
             ValidationError(ownerElementID, undefinedMessageKey, undefinedMessageKeyMapId);
         }
 
-        return referenceElementTypeId;
+        return referencedElementId;
     }
 
     private void ValidateGreaterThanZero(int value, int ownerId, MessageKeys failedMessageKey, int failedMessageKeyMapId)

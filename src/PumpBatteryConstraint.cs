@@ -69,11 +69,11 @@ namespace Syrofen.Water.Darwin.Scheduler.Engine
             double actualValue = m_lagPumpCurrentPumpStarts[lagPumpIndex];
             if (actualValue > MaximumPumpStarts )
             {
-               double currentValue = actualValue - MaximumPumpStarts;
+               double excessStarts = actualValue - MaximumPumpStarts;
                // Keeps the largest excess among the lead pump and all lag pumps.
-               if (currentValue > this.Violations[this.Violations.Count - 1])
+               if (excessStarts > this.Violations[this.Violations.Count - 1])
                {
-                  this.Violations[this.Violations.Count - 1] = actualValue - MaximumPumpStarts;
+                  this.Violations[this.Violations.Count - 1] = excessStarts;
                }
             }
             if (actualValue > ActualValues[ActualValues.Count - 1])

@@ -49,31 +49,30 @@ namespace Syrofen.Water.Darwin.Scheduler.Engine
     //***************************
     public override void RecordObjectiveValueForHydraulicTime(int hydraulicTime)
     {
-      int i;
+      int lagPumpIndex;
       int linkIndex;
       double flow;
       double energy;
-      int pumpId;      
+      int lagPumpID;      
 
       linkIndex = this.PressureEngineLinks.GetLinkIndex(this.ElementID.ToString(CultureInfo.InvariantCulture));
       this.Times.Add(hydraulicTime);
 
       //Need to add energy and flow of other pumps in the battery
-      energy = this.PressureEngineLinks.PumpEnergy(linkIndex) + 0;
-      // Adding zero leaves the value unchanged; the lag pumps are added in the loop below.
-      flow = this.PressureEngineLinks.Flow(linkIndex) + 0;
+      energy = this.PressureEngineLinks.PumpEnergy(linkIndex);
+      flow = this.PressureEngineLinks.Flow(linkIndex);
       
-      for (i = 0; i < this.NumberOfLagPumps; i++)
+      for (lagPumpIndex = 0; lagPumpIndex < this.NumberOfLagPumps; lagPumpIndex++)
       {
         // Lag pump IDs are derived from the lead pump ID. For element 12 and lag index 1 this
         // gives (12 + 6000000) * 50 + 1 = 300000601. The int can overflow once ElementID gets near
         // 36,949,000.
-        pumpId = (this.ElementID + 6000000) * 50 + i;
-        int linkIdx;
+        lagPumpID = (this.ElementID + 6000000) * 50 + lagPumpIndex;
+        int lagLinkIndex;
 
-        linkIdx = this.PressureEngineLinks.GetLinkIndex(pumpId.ToString(CultureInfo.InvariantCulture));
-        energy += this.PressureEngineLinks.PumpEnergy(linkIdx);
-        flow += this.PressureEngineLinks.Flow(linkIdx);
+        lagLinkIndex = this.PressureEngineLinks.GetLinkIndex(lagPumpID.ToString(CultureInfo.InvariantCulture));
+        energy += this.PressureEngineLinks.PumpEnergy(lagLinkIndex);
+        flow += this.PressureEngineLinks.Flow(lagLinkIndex);
       }
 
       this.Energies.Add(energy);

@@ -85,30 +85,30 @@ namespace Syrofen.Water.Darwin.Scheduler.Engine
 
                 if (SecondaryPumpIDs == null)
                     m_secondaryPumpIDs = new HmIDCollection();
-                // The secondary value is a count: the first algorithmValue secondary pumps take
-                // the primary's status and setting and the rest are switched off. A count above
-                // SecondaryPumpIDs.Count would index past the collection.
+                // The secondary value is a count: the first runningSecondaryPumpCount secondary
+                // pumps take the primary's status and setting and the rest are switched off. A
+                // count above SecondaryPumpIDs.Count would index past the collection.
                 if (SecondaryPumpIDs.Count > 0)
                 {
-                    int algorithmValue = GetSecondaryPumpValueToApplyForTime(
+                    int runningSecondaryPumpCount = GetSecondaryPumpValueToApplyForTime(
                                               hydraulicTime
                                             , chromosome);
 
-                    if (algorithmValue != -1)
+                    if (runningSecondaryPumpCount != -1)
                     {
-                        int decisionValue;
+                        int lagPumpIndex;
 
-                        for (decisionValue = 0; decisionValue < algorithmValue; decisionValue++)
+                        for (lagPumpIndex = 0; lagPumpIndex < runningSecondaryPumpCount; lagPumpIndex++)
                         {
-                            secondaryPumpIndex = m_pressureEngineLinks.GetLinkIndex(m_secondaryPumpIDs[decisionValue].ToString(CultureInfo.InvariantCulture));
+                            secondaryPumpIndex = m_pressureEngineLinks.GetLinkIndex(m_secondaryPumpIDs[lagPumpIndex].ToString(CultureInfo.InvariantCulture));
 
                             m_pressureEngineLinks.Status(secondaryPumpIndex, EPANetStatus);
                             m_pressureEngineLinks.Setting(secondaryPumpIndex, valueToApply);
-                            RecordSecondaryPumpStartsForHydraulicTime(hydraulicTime, valueToApply, decisionValue);
+                            RecordSecondaryPumpStartsForHydraulicTime(hydraulicTime, valueToApply, lagPumpIndex);
                         }
 
                         // The rest of the pumps and their PumpHmIDs should be off
-                        for (int i = algorithmValue; i < SecondaryPumpIDs.Count; i++)
+                        for (int i = runningSecondaryPumpCount; i < SecondaryPumpIDs.Count; i++)
                         {
                             secondaryPumpIndex = m_pressureEngineLinks.GetLinkIndex(m_secondaryPumpIDs[i].ToString(CultureInfo.InvariantCulture));
 
@@ -319,12 +319,12 @@ namespace Syrofen.Water.Darwin.Scheduler.Engine
                 }
 
                 //Check for total time modulo scheduleInterval = 0.
-                int isValid;
+                int remainder;
                 // The end time, start plus duration, must fall on a schedule interval. Example:
                 // interval 3600 accepts 7200 but rejects 5400.
-                System.Math.DivRem(totalTime, schedule.ScheduleInterval, out isValid);
+                System.Math.DivRem(totalTime, schedule.ScheduleInterval, out remainder);
 
-                if (isValid != 0)
+                if (remainder != 0)
                 {
                     throw new Exception("Invalid startTime and/or duration for schedule.");
                 }

@@ -68,10 +68,10 @@ namespace Syrofen.Water.Darwin.Scheduler.Engine
 
         private void InitializeSettings()
         {
-            // The key names are spelled "Muliplier" and must match the configuration file exactly,
-            // or the default is used.
-            m_relativePenaltyMultiplier = ReadDoubleValueFromConfigFile("Scheduler_RelativePenaltyMuliplier", DEFAULT_RELATIVE_PENALTY_MULIPLIER);
-            m_pumpBadOperationPenaltyMultiplier = ReadDoubleValueFromConfigFile("Scheduler_PumpBadOperationPenaltyMultiplier", DEFAULT_PUMP_BAD_OPERATION_PENALTY_MULIPLIER);
+            // The relative penalty key is spelled "Muliplier" and must match the configuration file
+            // exactly, or the default is used.
+            m_relativePenaltyMultiplier = ReadDoubleValueFromConfigFile("Scheduler_RelativePenaltyMuliplier", DEFAULT_RELATIVE_PENALTY_MULTIPLIER);
+            m_pumpBadOperationPenaltyMultiplier = ReadDoubleValueFromConfigFile("Scheduler_PumpBadOperationPenaltyMultiplier", DEFAULT_PUMP_BAD_OPERATION_PENALTY_MULTIPLIER);
             m_redundantPumpStartFitnessMultiplier = ReadDoubleValueFromConfigFile("Scheduler_RedundantPumpStartFitnessMultiplier", DEFAULT_REDUNDANT_PUMP_START_FITNESS_MULTIPLIER);
             m_redundantPumpStartFitnessExponent = ReadDoubleValueFromConfigFile("Scheduler_RedundantPumpStartFitnessExponent", DEFAULT_REDUNDANT_PUMP_START_FITNESS_EXPONENT);
             m_maximumPrimordialPopulationSize = ReadInt32ValueFromConfigFile("Scheduler_MaximumPrimordialPopulationSize", DEFAULT_MAXIMUM_PRIMORDIAL_POPULATION_SIZE);
@@ -88,10 +88,10 @@ namespace Syrofen.Water.Darwin.Scheduler.Engine
             if (ConfigurationManager.AppSettings.Get(keyName) != null)
             {
                 AppSettingsReader reader = new AppSettingsReader();
-                object temp = reader.GetValue(keyName, typeof(string));
+                object settingValue = reader.GetValue(keyName, typeof(string));
                 try
                 {
-                    value = Convert.ToDouble(temp);
+                    value = Convert.ToDouble(settingValue);
                 }
                 catch(Exception)
                 {
@@ -113,10 +113,10 @@ namespace Syrofen.Water.Darwin.Scheduler.Engine
             if (ConfigurationManager.AppSettings.Get(keyName) != null)
             {
                 AppSettingsReader reader = new AppSettingsReader();
-                object temp = reader.GetValue(keyName, typeof(string));
+                object settingValue = reader.GetValue(keyName, typeof(string));
                 try
                 {
-                    value = Convert.ToInt32(temp);
+                    value = Convert.ToInt32(settingValue);
                 }
                 catch(Exception)
                 {
@@ -135,8 +135,8 @@ namespace Syrofen.Water.Darwin.Scheduler.Engine
         private static int DEFAULT_PARAMETERIZED_DECISION_COUNT_THRESHOLD = 72;
         private static int DEFAULT_MAXIMUM_PRIMORDIAL_POPULATION_SIZE = 5000;
 
-        private static double DEFAULT_RELATIVE_PENALTY_MULIPLIER = 100000;
-        private static double DEFAULT_PUMP_BAD_OPERATION_PENALTY_MULIPLIER = 10000000;
+        private static double DEFAULT_RELATIVE_PENALTY_MULTIPLIER = 100000;
+        private static double DEFAULT_PUMP_BAD_OPERATION_PENALTY_MULTIPLIER = 10000000;
 
         private static double DEFAULT_REDUNDANT_PUMP_START_FITNESS_MULTIPLIER = 0.005;
         private static double DEFAULT_REDUNDANT_PUMP_START_FITNESS_EXPONENT = 1.5;

@@ -85,7 +85,7 @@ namespace Syrofen.Water.Darwin.Scheduler.Engine
 		/// <param name="representativeScenarioPumpResults">A prepopulated scheduler pump results for seeding the results of the optimization
 		/// problem. This parameter is allowed to be null.</param>
 		/// <param name="optimizationFeedBack">An object to be used to updated the user with updated progress information for the optimization
-		/// problem. This class pushes updated progress information to the IOptimizationFeedBack7
+		/// problem. This class pushes updated progress information to the IOptimizationFeedBack
 		/// instance as an optimization progresses.</param>
 		/// <param name="messyOptimizationFeedBack">An object to be used to updated the user with updated progress information for the optimization
 		/// problem. This class pushes updated progress information to the IMessyOptimizationFeedBack
@@ -173,7 +173,7 @@ namespace Syrofen.Water.Darwin.Scheduler.Engine
 			}
 		}
 
-		#region IOptimizationFeedBack7 Implementation
+		#region IOptimizationFeedBack Implementation
 		/// <summary>
 		/// This method is called by the GeneticAlgorithmBase instance we've been handed
 		/// to notify us that optimization has started. We forward it to the UI.
@@ -1045,13 +1045,13 @@ namespace Syrofen.Water.Darwin.Scheduler.Engine
 		#region Core Fitness Evaluation Methods
 
 		/// <summary>
-		/// This method is called to evaluate the fitness of a chromsome. This method optionally
+		/// This method is called to evaluate the fitness of a chromosome. This method optionally
 		/// accepts a binary writer object that supports writing of schdule problem information
 		/// to a results file. This method accepts an indexer into the list of best solutions which
 		/// is used to facilitate writing of the schedule problem result information to the results
 		/// file.
 		/// </summary>
-		/// <param name="chromosome">The chromsome to analyze.</param>
+		/// <param name="chromosome">The chromosome to analyze.</param>
 		/// <param name="binaryWriter">A binary writer used to write the problem results to. This value is
 		/// optional and may be null.</param>
 		/// <param name="index">An indexer that reflects the order of the best solution accross
@@ -1065,7 +1065,7 @@ namespace Syrofen.Water.Darwin.Scheduler.Engine
 			int t = 0;
 			try
 			{
-				int timeStepCount = 0;
+				int hydraulicTimeStep = 0;
 				chromosome.Fitness = 0.0;
 				int numberOfIterations;
 				numberOfIterations = 0;
@@ -1131,21 +1131,21 @@ namespace Syrofen.Water.Darwin.Scheduler.Engine
 					// The engine returns the size of the next step. Zero ends the loop, so the
 					// last recorded time is the final hydraulic time. A nonzero step that never
 					// reaches zero would keep the loop running.
-					timeStepCount = PressureEngineInterfaces.PressureEngineHydraulics.
+					hydraulicTimeStep = PressureEngineInterfaces.PressureEngineHydraulics.
 						GetNextHydraulicTimeStep();
-					t += timeStepCount;
-				} while (timeStepCount > 0);
+					t += hydraulicTimeStep;
+				} while (hydraulicTimeStep > 0);
 
 				// Objective elements must have been recorded for every time step before this call,
 				// because the tank terms depend on the pump totals computed inside
 				// GetObjectiveValue.
 				chromosome.Fitness += GetObjectiveValue();
 
-				double maximumPumpStarts;
+				double redundantPumpStartFactor;
 				// The exponent and multiplier come from the shared internal settings. With zero
 				// pump starts and a positive exponent, the factor is 0 and no redundancy penalty
 				// is added.
-				maximumPumpStarts = System.Math.Pow(GetPumpStartsCount(),
+				redundantPumpStartFactor = System.Math.Pow(GetPumpStartsCount(),
 				                             SchedulerInternalSettings.Instance()
 				                             .RedundantPumpStartFitnessExponent);
 				
@@ -1154,7 +1154,7 @@ namespace Syrofen.Water.Darwin.Scheduler.Engine
 				// objective). For example, 3 starts with exponent 2 and multiplier 0.01 adds 9 *
 				// fitness * 0.01, or 9%. Physical violations are added afterwards and are not
 				// scaled.
-				redundantPumpPenalty = maximumPumpStarts * chromosome.Fitness;
+				redundantPumpPenalty = redundantPumpStartFactor * chromosome.Fitness;
 
 				chromosome.Fitness += redundantPumpPenalty * SchedulerInternalSettings.Instance().
 				                      RedundantPumpStartFitnessMultiplier;
@@ -1230,7 +1230,7 @@ namespace Syrofen.Water.Darwin.Scheduler.Engine
 		{
 			double objectiveValue = 0.0;
 			int i;
-			double volumePumpedDivisor = 0.0;
+			double totalVolumePumped = 0.0;
 
 			// This loop assumes the objective list is ordered with all pump elements before
 			// FirstTankObjectiveIndex and all tank elements from that index onward. The casts to
@@ -1238,14 +1238,14 @@ namespace Syrofen.Water.Darwin.Scheduler.Engine
 			for (i = 0; i < ObjectiveElements.FirstTankObjectiveIndex; i++)
 			{
 				objectiveValue += ObjectiveElements[i].GetObjectiveValue();
-				volumePumpedDivisor += ((PumpObjectiveElementBase) ObjectiveElements[i]).
+				totalVolumePumped += ((PumpObjectiveElementBase) ObjectiveElements[i]).
 					GetTotalVolumePumped();
 			}
 
 			// This is the pumping cost per unit volume, used to value tank volume change. For
 			// example, a cost of 500 over 10000 units gives 0.05. If no volume was pumped, there is
 			// no cost per unit volume and the tanks' change is valued at 0.
-			double averageObjectiveValuePerUnitVolume = (volumePumpedDivisor != 0.0) ? objectiveValue / volumePumpedDivisor : 0.0;
+			double averageObjectiveValuePerUnitVolume = (totalVolumePumped != 0.0) ? objectiveValue / totalVolumePumped : 0.0;
 			// Each tank element must receive the average before its GetObjectiveValue is called.
 			for (i = ObjectiveElements.FirstTankObjectiveIndex; i < ObjectiveElements.Count; i++)
 			{
@@ -1417,7 +1417,7 @@ namespace Syrofen.Water.Darwin.Scheduler.Engine
 			}
 
 			// Utility factor times our number of trials (4), at least 200.
-			int tempNumberOfTrials =
+			int scaledNumberOfTrials =
 				m_configuredNumberOfTrials *
 				4;
 
@@ -1425,13 +1425,13 @@ namespace Syrofen.Water.Darwin.Scheduler.Engine
 			// The trial count is four times the configured value, with a floor of 200. For
 			// example, 40 gives 200 and 100 gives 400. The change is written back to the engine,
 			// so a resumed run multiplies the configured value kept from the first preparation.
-			if (tempNumberOfTrials <= 200)
+			if (scaledNumberOfTrials <= 200)
 			{
 				hydraulicEngineTrials = 200;
 			}
 			else
 			{
-				hydraulicEngineTrials = tempNumberOfTrials;
+				hydraulicEngineTrials = scaledNumberOfTrials;
 			}
 			PressureEngineInterfaces.PressureEngineHydraulicOptions.NumberOfTrials = hydraulicEngineTrials;
 		}
@@ -1525,13 +1525,13 @@ namespace Syrofen.Water.Darwin.Scheduler.Engine
 
 			// Only one fixed-speed kind is expected per problem. The count falls back to the
 			// parameterized type in the same way the solution writer does.
-			int count = Decisions.CountForType(typeof(FixedSpeedPumpDecision));
-			if (count == 0)
+			int fixedSpeedPumpDecisionCount = Decisions.CountForType(typeof(FixedSpeedPumpDecision));
+			if (fixedSpeedPumpDecisionCount == 0)
 			{
-				count = Decisions.CountForType(typeof(ParameterizedFixedSpeedPumpDecision));
+				fixedSpeedPumpDecisionCount = Decisions.CountForType(typeof(ParameterizedFixedSpeedPumpDecision));
 			}
 				
-			binaryWriter.Write(count);
+			binaryWriter.Write(fixedSpeedPumpDecisionCount);
 			binaryWriter.Write(Decisions.CountForType(typeof(VariableSpeedPumpDecision)));
 
 			ScheduleDefinition localSchedule = Schedule;
@@ -1627,18 +1627,18 @@ namespace Syrofen.Water.Darwin.Scheduler.Engine
 		/// </summary>
 		/// <param name="binaryWriter">Binary writer used to write the results binary results file.</param>
 		/// <param name="index">Index of the current solution.</param>
-		/// <param name="chromsome">Current solution.</param>
+		/// <param name="chromosome">Current solution.</param>
 		/// <param name="totalViolation">Total violation of the current best solution.</param>
 		/// <param name="timeStepCount">Total hydraulic time steps run in the candidate scheduling solution's
 		/// evaluation.</param>
 		private void SaveResultsFileCurrentSolution(BinaryWriter binaryWriter, int index,
-			Chromosome chromsome, double totalViolation, int timeStepCount)
+			Chromosome chromosome, double totalViolation, int timeStepCount)
 		{
 			// The order of these fields is part of the file layout: index, fitness, violation,
 			// problem-specific header, step count, then decisions, constraints and objectives in
 			// fixed type order. Any change must be matched in the reader and in FILE_VERSION.
 			binaryWriter.Write(index);
-			binaryWriter.Write(chromsome.Fitness);
+			binaryWriter.Write(chromosome.Fitness);
 
 			binaryWriter.Write(totalViolation);
 
@@ -1650,16 +1650,16 @@ namespace Syrofen.Water.Darwin.Scheduler.Engine
 			// with the header count.
 			if (Decisions.CountForType(typeof(FixedSpeedPumpDecision)) > 0)
 			{
-				SaveResultsFileDecisions(binaryWriter, chromsome, typeof(FixedSpeedPumpDecision));
+				SaveResultsFileDecisions(binaryWriter, chromosome, typeof(FixedSpeedPumpDecision));
 			}
 			else
 			{
-				SaveResultsFileDecisions(binaryWriter, chromsome, typeof(ParameterizedFixedSpeedPumpDecision));
+				SaveResultsFileDecisions(binaryWriter, chromosome, typeof(ParameterizedFixedSpeedPumpDecision));
 			}
 
-			SaveResultsFileDecisions(binaryWriter, chromsome, typeof(VariableSpeedPumpDecision));
-			SaveResultsFileDecisions(binaryWriter, chromsome, typeof(FixedSpeedPumpGroupDecision));
-			SaveResultsFileDecisions(binaryWriter, chromsome, typeof(VariableSpeedPumpGroupDecision));
+			SaveResultsFileDecisions(binaryWriter, chromosome, typeof(VariableSpeedPumpDecision));
+			SaveResultsFileDecisions(binaryWriter, chromosome, typeof(FixedSpeedPumpGroupDecision));
+			SaveResultsFileDecisions(binaryWriter, chromosome, typeof(VariableSpeedPumpGroupDecision));
 
 			SaveResultsFileConstraints(binaryWriter, typeof(PressureConstraint));
 			SaveResultsFileConstraints(binaryWriter, typeof(VelocityConstraint));
@@ -1730,7 +1730,7 @@ namespace Syrofen.Water.Darwin.Scheduler.Engine
 		}
 
 		/// <summary>
-		/// Translates a schedule settings list into a decoded chromsome.
+		/// Translates a schedule settings list into a decoded chromosome.
 		/// </summary>
 		/// <param name="settings">Schedule settings list.</param>
 		/// <returns>In-memory chromosome embodying the schedule settings list.</returns>
@@ -1738,17 +1738,17 @@ namespace Syrofen.Water.Darwin.Scheduler.Engine
 		{
 			// Each setting becomes a single-value gene, so the settings are used as given rather
 			// than chosen from a range.
-			Chromosome chromsome = new Chromosome(null, m_geneticAlgorithm.Generator);
+			Chromosome chromosome = new Chromosome(null, m_geneticAlgorithm.Generator);
 			for (int i = 0; i < settings.Count; i++)
 			{
 				double[] value = new double[1];
 				value[0] = settings[i];
-				chromsome.AddGene(new ValueListGene(value,
+				chromosome.AddGene(new ValueListGene(value,
 				                                    m_geneticAlgorithm,
 				                                    m_geneticAlgorithm.Generator));
 			}
 
-			return chromsome;
+			return chromosome;
 		}
 
 		/// <summary>
@@ -1974,12 +1974,12 @@ namespace Syrofen.Water.Darwin.Scheduler.Engine
 				// The lag gene holds the number of running lag pumps, meaning those with speed
 				// above 0.01 and status above 2.1. It is stored on the first secondary pump's
 				// gene.
-				double lagSpeedCount = 0.0;
+				double runningLagPumpCount = 0.0;
 				for (int i = 0; i < secondaryPumpIDs.Count; i++)
 				{
 					if (IsRunning(pumpResults[secondaryPumpIDs[i]]))
 					{
-						lagSpeedCount = lagSpeedCount + 1;
+						runningLagPumpCount = runningLagPumpCount + 1;
 					}
 				}
 
@@ -1988,7 +1988,7 @@ namespace Syrofen.Water.Darwin.Scheduler.Engine
 
 				if (gene != null)
 				{
-					gene.SetClosestGeneValueForRealValue(lagSpeedCount);
+					gene.SetClosestGeneValueForRealValue(runningLagPumpCount);
 				}
 			}
 		}
@@ -2017,23 +2017,23 @@ namespace Syrofen.Water.Darwin.Scheduler.Engine
 			do
 			{
 				// Increase the exponent.
-				int w = i + 1;
+				int candidateSeparationFactor = i + 1;
 
 				for (int j = 0; j < 9; j++)
 				{
 					// multiplier for splitting exponent, hopefully this 
 					// gets us a good match.
-					double z = (j * 0.5) - 2;
+					double candidateSplitExponent = (j * 0.5) - 2;
 
 					double matchPercentage = GetMatchPercent(pumpID, durationPerDay, startsPerDay, 
-						startTime, w, z);
+						startTime, candidateSeparationFactor, candidateSplitExponent);
 							
 					// Track
 					if (matchPercentage > bestMatch)
 					{
 						bestMatch = matchPercentage;
-						bestSeparationFactor = w;
-						bestSplitExponent = z;
+						bestSeparationFactor = candidateSeparationFactor;
+						bestSplitExponent = candidateSplitExponent;
 						if (matchPercentage == 1.0)
 						{
 							break;

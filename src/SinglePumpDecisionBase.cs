@@ -73,11 +73,11 @@ namespace Syrofen.Water.Darwin.Scheduler.Engine
 
 		private void InitializeSecondaryPumpIDs(int numberOfLagPumps)
 		{
-			for(int x = 0; x < numberOfLagPumps; ++x)
+			for(int lagPumpIndex = 0; lagPumpIndex < numberOfLagPumps; ++lagPumpIndex)
 			{
-				// Derived ID example: DecisionID 12 with x 1 gives (12 + 6000000) * 50 + 1 =
-				// 300000601. The result must fit in an int.
-				int pumpID = (this.DecisionID + 6000000) * 50 + x;
+				// Derived ID example: DecisionID 12 with lagPumpIndex 1 gives (12 + 6000000) * 50 +
+				// 1 = 300000601. The result must fit in an int.
+				int pumpID = (this.DecisionID + 6000000) * 50 + lagPumpIndex;
 				this.SecondaryPumpIDs.Add(pumpID);
 			}
 		}

@@ -80,16 +80,16 @@ namespace Syrofen.Water.Darwin.Scheduler.Engine
 					// increment. For min 0.5, max 1.0 and increment 0.2, the count is 3, the step
 					// is about 0.1667, and the list is 0.5, 0.6667, 0.8333, 1.0. No step keeps within
 					// a zero increment, so then only off (when allowed) and the maximum are listed.
-					double number = (m_speedIncrement > 0) ? System.Math.Ceiling(calculatedRange / m_speedIncrement) : 0;
+					double stepCount = (m_speedIncrement > 0) ? System.Math.Ceiling(calculatedRange / m_speedIncrement) : 0;
 
-					double calculatedSpeedIncrement = calculatedRange / number;
+					double calculatedSpeedIncrement = calculatedRange / stepCount;
 
 					// Enumerate values from bottom of range to top of range (m_minimumSpeed to m_maximumSpeed).
 					double speed = m_minimumSpeed;
 					// The loop stops short of the maximum, which is appended exactly afterwards so
 					// that rounding drift cannot replace it. For min 0.5, max 1.0 and increment
 					// 0.25, the list is 0.5, 0.75, 1.0.
-					for (int i = 0; i < number; i++)
+					for (int i = 0; i < stepCount; i++)
 					{
 						speedValueList.Add(speed);
 						speed = speed + calculatedSpeedIncrement;

@@ -54,17 +54,16 @@ namespace Syrofen.Water.Darwin.Scheduler.Engine
 
     public override void RecordObjectiveValueForHydraulicTime(int hydraulicTime)
     {
-      int linkIndex;
+      int nodeIndex;
 
-      // Despite its name, linkIndex holds a node index.
-      linkIndex = this.PressureEngineNodes.GetNodeIndex(this.ElementID.ToString(CultureInfo.InvariantCulture));
+      nodeIndex = this.PressureEngineNodes.GetNodeIndex(this.ElementID.ToString(CultureInfo.InvariantCulture));
       this.Times.Add(hydraulicTime);
 
       //hgl
-      this.m_hgls.Add(this.PressureEngineNodes.TankHGL(linkIndex));
+      this.m_hgls.Add(this.PressureEngineNodes.TankHGL(nodeIndex));
 
       //volume
-      this.m_volumes.Add(this.PressureEngineNodes.TankVolume(linkIndex));
+      this.m_volumes.Add(this.PressureEngineNodes.TankVolume(nodeIndex));
     }
 
     //-------------------------------------------------------------------
