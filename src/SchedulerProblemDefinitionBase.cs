@@ -1816,7 +1816,7 @@ namespace Syrofen.Water.Darwin.Scheduler.Engine
 		/// factor, split exponent) to the pump's operation in the representative results. A pump
 		/// missing from the results keeps its genes.
 		/// </summary>
-		private unsafe void SetParameterizedGeneValues(List<GeneBase> genes, int firstGeneIndex, int pumpID)
+		private void SetParameterizedGeneValues(List<GeneBase> genes, int firstGeneIndex, int pumpID)
 		{
 			int startsPerDay = 0;
 			int durationPerDay = 0;
@@ -1854,7 +1854,7 @@ namespace Syrofen.Water.Darwin.Scheduler.Engine
 
 			int separationFactor;
 			double splitExponent;
-			GetPumpOperationMetricsAdvanced(pumpID, durationPerDay, startsPerDay, startTime, &separationFactor, &splitExponent);
+			GetPumpOperationMetricsAdvanced(pumpID, durationPerDay, startsPerDay, startTime, out separationFactor, out splitExponent);
 
 			genes[firstGeneIndex].SetClosestGeneValueForRealValue(startsPerDay);
 			genes[firstGeneIndex + 1].SetClosestGeneValueForRealValue(durationPerDay);
@@ -2005,8 +2005,8 @@ namespace Syrofen.Water.Darwin.Scheduler.Engine
 		/// <param name="separationFactor">Best matching separation factor.</param>
 		/// <param name="splitExponent">Suggested exponent adjustment to evenly distribute pump
 		/// starts and stops in a 24 hour period.</param>
-		private unsafe void GetPumpOperationMetricsAdvanced(int pumpID, int durationPerDay, 
-			int startsPerDay, int startTime, int* separationFactor, double* splitExponent)
+		private void GetPumpOperationMetricsAdvanced(int pumpID, int durationPerDay, 
+			int startsPerDay, int startTime, out int separationFactor, out double splitExponent)
 		{
 			int bestSeparationFactor = 1;
 			double bestMatch = 0.0;
@@ -2051,8 +2051,8 @@ namespace Syrofen.Water.Darwin.Scheduler.Engine
 			while (i < 22);
 
 			// Set separation factor and split exponent from our pattern.
-			*separationFactor	= bestSeparationFactor;
-			*splitExponent		= bestSplitExponent;
+			separationFactor	= bestSeparationFactor;
+			splitExponent		= bestSplitExponent;
 		}
 
 		/// <summary>
