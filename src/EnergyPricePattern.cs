@@ -46,8 +46,6 @@ namespace Syrofen.Water.Darwin.Scheduler.Engine
                 m_times = new List<int>();
             if (m_times.Count == 0)
                 return GetEnergyPriceForTime(timeInSecondsStart);
-            if (m_times == null)
-                m_times = new List<int>();
             if (m_times.Count == 1)
                 return GetEnergyPriceForTime(timeInSecondsStart);
             if (timeInSecondsStart == timeInSecondsEnd)
@@ -114,8 +112,6 @@ namespace Syrofen.Water.Darwin.Scheduler.Engine
             if (m_times.Count == 0)
                 return 1.0;
 
-            if (m_times == null)
-                m_times = new List<int>();
             if (m_times.Count == 1)
             {
                 if (m_energyPrices == null)
@@ -182,12 +178,8 @@ namespace Syrofen.Water.Darwin.Scheduler.Engine
             if ( m_times.Count < 1)
                 return PatternValidationFailureType.NotEnoughPoints;
 
-            if (m_times == null)
-                m_times = new List<int>();
             if (m_times.Count > 1)
             {
-                if (m_times == null)
-                    m_times = new List<int>();
                 // This tests the second time, the first one after the start point, and is reached
                 // only when there are two or more points.
                 if (m_times[1] == 0)
@@ -199,10 +191,6 @@ namespace Syrofen.Water.Darwin.Scheduler.Engine
                 return PatternValidationFailureType.DuplicateTimes;
             }
 
-            if (m_energyPrices == null)
-                m_energyPrices = new List<double>();
-            if (m_energyPrices == null)
-                m_energyPrices = new List<double>();
             if (m_energyPrices == null)
                 m_energyPrices = new List<double>();
             if (!MathLibrary.EqualsWithinAbsoluteTolerance(m_energyPrices[0], m_energyPrices[m_energyPrices.Count - 1], 1E-03))
@@ -294,8 +282,6 @@ namespace Syrofen.Water.Darwin.Scheduler.Engine
 
             Dictionary<int, int> dictionary = new Dictionary<int, int>();
             
-            if (m_times == null)
-                m_times = new List<int>();
             foreach (int time in m_times)
             {
                 if (dictionary.ContainsKey(time))
@@ -317,10 +303,6 @@ namespace Syrofen.Water.Darwin.Scheduler.Engine
 
             for (int i = 1; i < m_times.Count; i++)
             {
-                if (m_times == null)
-                    m_times = new List<int>();
-                if (m_times == null)
-                    m_times = new List<int>();
                 if (m_times[i] <= m_times[i - 1])
                 {
                     return true;
@@ -385,10 +367,6 @@ namespace Syrofen.Water.Darwin.Scheduler.Engine
                 if (m_times.Count < 2)
                     return 0;
 
-                if (m_times == null)
-                    m_times = new List<int>();
-                if (m_times == null)
-                    m_times = new List<int>();
                 return m_times[m_times.Count - 1] - m_times[0];
             }
         }

@@ -22,7 +22,7 @@ namespace Syrofen.Water.Darwin.Scheduler.Engine
             set 
             {
                 if (m_listInternal == null) { m_listInternal = new List<T>(); }
-                m_listInternal[index] = value; ;
+                m_listInternal[index] = value;
             }
         } //Item
 
@@ -66,7 +66,6 @@ namespace Syrofen.Water.Darwin.Scheduler.Engine
             // would throw.
             if (m_listInternal.Count > index && index >= 0)
             {
-                if (m_listInternal == null) { m_listInternal = new List<T>(); }
                 m_listInternal.RemoveAt(index);
             }
             else

@@ -1099,18 +1099,8 @@ public partial class ProblemDefinitionLoader
                                                            (int)MessageKeys.SchedulerUndefinedPressureConstraintNodeReference);
                 if (nodeId != 0)
                 {
-                    if (m_loadedPressureConstraintElements == null)
-                    {
-                        m_loadedPressureConstraintElements = new  Dictionary<int, int>();
-                    }
-
                     if (!m_loadedPressureConstraintElements.ContainsKey(nodeId))
                     {
-                        if (m_loadedPressureConstraintElements == null)
-                        {
-                            m_loadedPressureConstraintElements = new  Dictionary<int, int>();
-                        }
-
                         m_loadedPressureConstraintElements.Add(nodeId, 0);
                     }
                     else
@@ -1140,11 +1130,6 @@ public partial class ProblemDefinitionLoader
                     }
                 }
             }
-        }
-
-        if(m_loadedPressureConstraintElements == null)
-        {
-            m_loadedPressureConstraintElements = new Dictionary<int, int>();
         }
 
         if (m_loadedPressureConstraintElements.Count > 0)
@@ -1186,18 +1171,8 @@ public partial class ProblemDefinitionLoader
 
                         if(pipeId != 0)
                         {
-                            if (m_loadedVelocityConstraintElements == null)
-                            {
-                                m_loadedVelocityConstraintElements = new  Dictionary<int, int>();
-                            }
-
                             if (!m_loadedVelocityConstraintElements.ContainsKey(pipeId))
                             {
-                                if (m_loadedVelocityConstraintElements == null)
-                                {
-                                    m_loadedVelocityConstraintElements = new  Dictionary<int, int>();
-                                }
-
                                 m_loadedVelocityConstraintElements.Add(pipeId, 0);
                             }
                             else
@@ -1227,11 +1202,6 @@ public partial class ProblemDefinitionLoader
                     ValidationError(schedulerVelocityConstraintID, MessageKeys.SchedulerUndefinedVelocityConstraintPipeReference, (int)MessageKeys.SchedulerUndefinedVelocityConstraintPipeReference);
                 }
             }
-        }
-
-        if(m_loadedVelocityConstraintElements == null)
-        {
-            m_loadedVelocityConstraintElements = new Dictionary<int, int>();
         }
 
         if (m_loadedVelocityConstraintElements.Count > 0)
@@ -1264,18 +1234,8 @@ public partial class ProblemDefinitionLoader
                 int pumpId = ValidateReferencedElement(pumpIdReference, ModelingElementType.Physical, schedulerPumpStartConstraintID, MessageKeys.SchedulerInvalidPumpStartConstraintPumpReference, (int)MessageKeys.SchedulerInvalidPumpStartConstraintPumpReference, MessageKeys.SchedulerUndefinedPumpStartConstraintPumpReference, (int)MessageKeys.SchedulerUndefinedPumpStartConstraintPumpReference);
                 if(pumpId != 0)
                 {
-                    if (m_loadedPumpStartConstraintElements == null)
-                    {
-                        m_loadedPumpStartConstraintElements = new Dictionary<int, int>();
-                    }
-
                     if (!m_loadedPumpStartConstraintElements.ContainsKey(pumpId))
                     {
-                        if (m_loadedPumpStartConstraintElements == null)
-                        {
-                            m_loadedPumpStartConstraintElements = new Dictionary<int, int>();
-                        }
-
                         m_loadedPumpStartConstraintElements.Add(pumpId, 0);
                     }
                     else
@@ -1341,18 +1301,8 @@ public partial class ProblemDefinitionLoader
                     {
                         if (tankId != 0)
                         {
-                            if (m_loadedTankConstraintElements == null)
-                            {
-                                m_loadedTankConstraintElements = new Dictionary<int, int>();
-                            }
-    
                             if (!m_loadedTankConstraintElements.ContainsKey(tankId))
                             {
-                                if (m_loadedTankConstraintElements == null)
-                                {
-                                    m_loadedTankConstraintElements = new Dictionary<int, int>();
-                                }
-
                                 m_loadedTankConstraintElements.Add(tankId, 0);
                             }
                             else
@@ -1463,11 +1413,6 @@ public partial class ProblemDefinitionLoader
             }
         }
 
-        if(m_loadedTankConstraintElements == null)
-        {
-            m_loadedTankConstraintElements = new Dictionary<int, int>();
-        }
-
         if (m_loadedTankConstraintElements.Count > 0)
         {
             m_atLeastOneConstraintLoaded = true;
@@ -1543,11 +1488,6 @@ public partial class ProblemDefinitionLoader
 
                 if (pumpId != 0)
                 {
-                    if (m_loadedPumpObjectiveElements == null)
-                    {
-                        m_loadedPumpObjectiveElements = new Dictionary<int, int>();
-                    }
-
                     if (!m_loadedPumpObjectiveElements.ContainsKey(pumpId))
                     {
                         LoadedPumpObjectiveElements.Add(pumpId, 0);
@@ -1633,11 +1573,6 @@ public partial class ProblemDefinitionLoader
 
                 if (pumpBatteryId != 0)
                 {
-                    if (m_loadedPumpBatteryObjectiveElements == null)
-                    {
-                        m_loadedPumpBatteryObjectiveElements = new System.Collections.Generic.Dictionary<int, int>();
-                    }
-
                     if (!m_loadedPumpBatteryObjectiveElements.ContainsKey(pumpBatteryId))
                     {
                         LoadedPumpBatteryObjectiveElements.Add(pumpBatteryId, 0);
@@ -1723,11 +1658,6 @@ public partial class ProblemDefinitionLoader
 
                 if (tankId != 0)
                 {
-                    if (m_loadedTankObjectiveElements == null)
-                    {
-                        m_loadedTankObjectiveElements = new Dictionary<int, int>();
-                    }
-
                     if (!m_loadedTankObjectiveElements.ContainsKey(tankId))
                     {
                         LoadedTankObjectiveElements.Add(tankId, 0);
@@ -2123,13 +2053,9 @@ public partial class ProblemDefinitionLoader
 
         if (m_validationUserNotifications.Count > 0)
         {
-            if (m_validationUserNotifications == null) m_validationUserNotifications = new System.Collections.Generic.List<IUserNotification>();
-
             IUserNotification[] userNotifications = new IUserNotification[m_validationUserNotifications.Count];
             for (int userNotificationIndex = 0; userNotificationIndex < m_validationUserNotifications.Count; ++userNotificationIndex)
             {
-                if (m_validationUserNotifications == null) m_validationUserNotifications = new System.Collections.Generic.List<IUserNotification>();
-
                 userNotifications[userNotificationIndex] = m_validationUserNotifications[userNotificationIndex];
             }
 
