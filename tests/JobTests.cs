@@ -1,4 +1,4 @@
-// One test per job of the scheduler engine (J1-J13), each through the adapter or the loaded
+// One test per job of the scheduler engine, each through the adapter or the loaded
 // problem definition as the host program joins them, on the test model or a variant of it.
 
 #region Imported Namespaces
@@ -104,7 +104,7 @@ namespace Syrofen.Water.Darwin.Scheduler.Engine.Tests
 
 		#region Tests
 
-		/// <summary>J1: a minimum cost run finds a schedule cheaper than all pumps on that meets the constraints, and writes its top solutions.</summary>
+		/// <summary>A minimum cost run finds a schedule cheaper than all pumps on that meets the constraints, and writes its top solutions.</summary>
 		[Fact]
 		public void CostRunBeatsAllOnAndWritesItsTopSolutions()
 		{
@@ -113,7 +113,7 @@ namespace Syrofen.Water.Darwin.Scheduler.Engine.Tests
 			RunAndCheckAgainstAllOn(modelPath, CostRunId, 1);
 		}
 
-		/// <summary>J2: a minimum energy run does the same, scored by energy use.</summary>
+		/// <summary>A minimum energy run does the same, scored by energy use.</summary>
 		[Fact]
 		public void EnergyRunBeatsAllOnAndWritesItsTopSolutions()
 		{
@@ -123,7 +123,7 @@ namespace Syrofen.Water.Darwin.Scheduler.Engine.Tests
 			RunAndCheckAgainstAllOn(modelPath, CostRunId, 0);
 		}
 
-		/// <summary>J3: a fast messy GA run ends by its era limit with a results file.</summary>
+		/// <summary>A fast messy GA run ends by its era limit with a results file.</summary>
 		[Fact]
 		public void FastMessyRunEndsByItsEraLimit()
 		{
@@ -139,7 +139,7 @@ namespace Syrofen.Water.Darwin.Scheduler.Engine.Tests
 				ReadResultsHeader(TestHost.ResultsFileName(modelPath))[2]);
 		}
 
-		/// <summary>J4: a run with three different mistakes does not load and names each; pump start constraints alone load.</summary>
+		/// <summary>A run with three different mistakes does not load and names each; pump start constraints alone load.</summary>
 		[Fact]
 		public void RunWithMistakesThrowsEachNotification()
 		{
@@ -170,7 +170,7 @@ namespace Syrofen.Water.Darwin.Scheduler.Engine.Tests
 			Assert.NotNull(new TestHost().Load(modelPath, CostRunId).SchedulerProblemDefinition);
 		}
 
-		/// <summary>J5: declining the oversized-problem question, or going on without representative results, cancels the load.</summary>
+		/// <summary>Declining the oversized-problem question, or going on without representative results, cancels the load.</summary>
 		[Fact]
 		public void DecliningAUserWarningCancelsTheLoad()
 		{
@@ -192,7 +192,7 @@ namespace Syrofen.Water.Darwin.Scheduler.Engine.Tests
 			Assert.Equal(MessageKeys.SchedulerCancelledDueToOversizedProblem, exception.UserNotifications.Single().MessageKey);
 		}
 
-		/// <summary>J6: the seed takes the representative scenario's schedule of each pump and the running lag pumps of each station.</summary>
+		/// <summary>The seed takes the representative scenario's schedule of each pump and the running lag pumps of each station.</summary>
 		[Fact]
 		public void SeedTakesTheRepresentativeSchedule()
 		{
@@ -232,7 +232,7 @@ namespace Syrofen.Water.Darwin.Scheduler.Engine.Tests
 			Assert.Equal(expected, host.Seed.Genes.Select(gene => System.Math.Round(gene.Value, 6)).ToArray());
 		}
 
-		/// <summary>J7: more GA decisions than the threshold turn single fixed-speed decisions parameterized, seeded from the representative scenario's starts and the separation and split that match it.</summary>
+		/// <summary>More GA decisions than the threshold turn single fixed-speed decisions parameterized, seeded from the representative scenario's starts and the separation and split that match it.</summary>
 		[Fact]
 		public void ManySingleFixedSpeedDecisionsLoadParameterizedAndRun()
 		{
@@ -271,7 +271,7 @@ namespace Syrofen.Water.Darwin.Scheduler.Engine.Tests
 			Assert.Equal(new double[] { 2.0, 21600.0, 21600.0, 3.0, 1.0 }, host.Seed.Genes.Select(gene => gene.Value).ToArray());
 		}
 
-		/// <summary>J8: a fixed- and a variable-speed pump station decision load and run, and the battery's lag pumps pump.</summary>
+		/// <summary>A fixed- and a variable-speed pump station decision load and run, and the battery's lag pumps pump.</summary>
 		[Fact]
 		public void PumpStationDecisionsLoadRunAndAreWritten()
 		{
@@ -308,7 +308,7 @@ namespace Syrofen.Water.Darwin.Scheduler.Engine.Tests
 			Assert.True(lagPumpRan);
 		}
 
-		/// <summary>J9: a run stopped from a generation callback can resume to a later generation, evaluating on the reopened engine.</summary>
+		/// <summary>A run stopped from a generation callback can resume to a later generation, evaluating on the reopened engine.</summary>
 		[Fact]
 		public void StoppedRunResumes()
 		{
@@ -338,7 +338,7 @@ namespace Syrofen.Water.Darwin.Scheduler.Engine.Tests
 			Assert.Equal(host.BestFitness, BitConverter.ToDouble(File.ReadAllBytes(TestHost.ResultsFileName(modelPath)), 64), 6);
 		}
 
-		/// <summary>J10: updating a loaded problem applies the run's new GA options.</summary>
+		/// <summary>Updating a loaded problem applies the run's new GA options.</summary>
 		[Fact]
 		public void UpdateAppliesNewGeneticAlgorithmOptions()
 		{
@@ -358,7 +358,7 @@ namespace Syrofen.Water.Darwin.Scheduler.Engine.Tests
 			Assert.Equal(2, problem.GeneticAlgorithm.TopSolutionsToKeep);
 		}
 
-		/// <summary>J11: the host taking the loaded problem's engine is told to the host's callback and releases the engine.</summary>
+		/// <summary>The host taking the loaded problem's engine is told to the host's callback and releases the engine.</summary>
 		[Fact]
 		public void EngineUseNotificationReachesTheHostAndClosesTheEngine()
 		{
@@ -373,7 +373,7 @@ namespace Syrofen.Water.Darwin.Scheduler.Engine.Tests
 			Assert.Throws<EngineFatalErrorException>(() => engine.OpenHydraulicEngine());
 		}
 
-		/// <summary>J12: a tuning value set in the app config is read after Clear.</summary>
+		/// <summary>A tuning value set in the app config is read after Clear.</summary>
 		[Fact]
 		public void TuningSettingsComeFromTheAppConfig()
 		{
@@ -382,7 +382,7 @@ namespace Syrofen.Water.Darwin.Scheduler.Engine.Tests
 			Assert.Equal(4000, SchedulerInternalSettings.Instance().MaximumPrimordialPopulationSize);
 		}
 
-		/// <summary>J13: manual settings take one value per time step of a known decision of a pump decision type.</summary>
+		/// <summary>Manual settings take one value per time step of a known decision of a pump decision type.</summary>
 		[Fact]
 		public void ManualSettingsAreCheckedAndStored()
 		{
