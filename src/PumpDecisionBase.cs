@@ -83,8 +83,6 @@ namespace Syrofen.Water.Darwin.Scheduler.Engine
                 m_pressureEngineLinks.Status(pumpIndex, EPANetStatus);
                 m_pressureEngineLinks.Setting(pumpIndex, valueToApply);
 
-                if (SecondaryPumpIDs == null)
-                    m_secondaryPumpIDs = new HmIDCollection();
                 // The secondary value is a count: the first runningSecondaryPumpCount secondary
                 // pumps take the primary's status and setting and the rest are switched off. A
                 // count above SecondaryPumpIDs.Count would index past the collection.
