@@ -1072,7 +1072,8 @@ namespace Syrofen.Water.Darwin.Scheduler.Engine
 
 				// The reporting and hydraulics are reset for every chromosome, so each evaluation
 				// starts the simulation again from time 0 with the same initial state.
-				PressureEngineInterfaces.PressureEngineReport.SetBinaryOutputReportingOptions(
+				PressureEngineInterfaces.PressureEngineReport.
+					SetBinaryOutputReportingOptions(
 					false,
 					false,
 					false);
